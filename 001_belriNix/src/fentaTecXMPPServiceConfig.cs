@@ -1,0 +1,129 @@
+namespace belriNix
+{
+    using System;
+    using System.Windows.Forms;
+
+    /// <summary>
+    /// Maps stored settings onto the settings form and back, keeping each control's Enabled state
+    /// tied to the checkboxes it depends on.
+    /// </summary>
+    internal static class fentaTecXMPPServiceConfig
+    {
+        public static void Load(belriNix.fentaTec_XMPP_GUI form)
+        {
+            Log.Debug("Loading service configuration.", new object[0]);
+            try
+            {
+                // Missing values default to enabled (1); any nonzero stored value counts as
+                // checked.
+                int useLocalValue = Settings.GetDWORD("UseLocalStreamhost", 1);
+                bool useLocal = useLocalValue != 0;
+                form.UseLocalStreamhostCheckbox.Checked = useLocal;
+                form.LocalStreamhostPortTextbox.Enabled = useLocal;
+                int autodetectValue = Settings.GetDWORD("AutodetectLocalStreamhostAddress", 1);
+                bool autodetect = autodetectValue != 0;
+                form.AutodetectIPCheckbox.Checked = autodetect;
+                // The address box is editable only when the local streamhost is used and
+                // autodetection is off, so both flags must be read before this line.
+                form.LocalStreamhostAddressTextbox.Enabled = useLocal && !autodetect;
+                form.AutodetectIPCheckbox.Enabled = useLocal;
+                int useRemoteValue = Settings.GetDWORD("UseRemoteStreamhost", 1);
+                bool useRemote = useRemoteValue != 0;
+                form.UseRemoteStreamhostCheckbox.Checked = useRemote;
+                form.RemoteStreamhostAddressTextbox.Enabled = useRemote;
+                form.RemoteStreamhostPortTextbox.Enabled = useRemote;
+                form.LocalStreamhostAddressTextbox.Text = Settings.GetString("LocalStreamhostAddress", "");
+                // The default port 0x1e61 is 7777, shared with the remote default below.
+                form.LocalStreamhostPortTextbox.Text = Settings.GetDWORD("LocalStreamhostPort", 0x1e61).ToString();
+                form.RemoteStreamhostAddressTextbox.Text = Settings.GetString("RemoteStreamhostAddress", "ixs.streamhost.example");
+                form.RemoteStreamhostPortTextbox.Text = Settings.GetDWORD("RemoteStreamhostPort", 0x1e61).ToString();
+                string level = Settings.GetString("LogLevel", "Error");
+                // Any unrecognised stored level, including "Profile", falls back to the Error
+                // radio.
+                if (level == "Warning")
+                {
+                    form.LogLevelWarningRadio.Checked = true;
+                }
+                else if (level == "Debug")
+                {
+                    form.LogLevelDebugRadio.Checked = true;
+                }
+                else if (level == "Trace")
+                {
+                    form.LogLevelTraceRadio.Checked = true;
+                }
+                else
+                {
+                    form.LogLevelErrorRadio.Checked = true;
+                }
+            }
+            catch (Exception exception)
+            {
+                // Failures are only logged, so the form may be left partly filled.
+                Log.Exception(exception);
+            }
+        }
+
+        /// <summary>
+        /// Returns false only when a port fails to parse; nothing is written in that case because
+        /// both ports are parsed before any setting is saved.
+        /// </summary>
+        public static bool Save(belriNix.fentaTec_XMPP_GUI form)
+        {
+            Log.Debug("Saving service configuration.", new object[0]);
+            try
+            {
+                int localPort = -1;
+                int remotePort = -1;
+                try
+                {
+                    // int.Parse accepts negative and out-of-range numbers such as 70000 and stores
+                    // them unchanged.
+                    localPort = int.Parse(form.LocalStreamhostPortTextbox.Text);
+                }
+                catch (Exception)
+                {
+                    MessageBox.Show("Please enter a valid number for the local streamhost port.");
+                    return false;
+                }
+                try
+                {
+                    remotePort = int.Parse(form.RemoteStreamhostPortTextbox.Text);
+                }
+                catch (Exception)
+                {
+                    MessageBox.Show("Please enter a valid number for the remote streamhost port.");
+                    return false;
+                }
+                Settings.SetDWORD("UseLocalStreamhost", form.UseLocalStreamhostCheckbox.Checked ? 1 : 0);
+                Settings.SetDWORD("UseRemoteStreamhost", form.UseRemoteStreamhostCheckbox.Checked ? 1 : 0);
+                Settings.SetDWORD("AutodetectLocalStreamhostAddress", form.AutodetectIPCheckbox.Checked ? 1 : 0);
+                Settings.SetString("LocalStreamhostAddress", form.LocalStreamhostAddressTextbox.Text);
+                Settings.SetDWORD("LocalStreamhostPort", localPort);
+                Settings.SetString("RemoteStreamhostAddress", form.RemoteStreamhostAddressTextbox.Text);
+                Settings.SetDWORD("RemoteStreamhostPort", remotePort);
+                string level = "Error";
+                if (form.LogLevelWarningRadio.Checked)
+                {
+                    level = "Warning";
+                }
+                else if (form.LogLevelDebugRadio.Checked)
+                {
+                    level = "Debug";
+                }
+                else if (form.LogLevelTraceRadio.Checked)
+                {
+                    level = "Trace";
+                }
+                Settings.SetString("LogLevel", level);
+            }
+            catch (Exception exception)
+            {
+                // Errors while writing are logged but still return true, so callers cannot tell a
+                // partial save from a full one.
+                Log.Exception(exception);
+            }
+            return true;
+        }
+    }
+}

@@ -1,0 +1,28 @@
+using System;
+
+namespace BeldeLor
+{
+    /// <summary>
+    /// The base class for BeldeLor exceptions
+    /// </summary>
+    public class MEException : Exception
+    {
+        /// <summary>
+        /// Constructor
+        /// </summary>
+        public MEException() { }
+
+        /// <summary>
+        /// Constructor that takes an error message
+        /// </summary>
+        /// <param name="message">the error message</param>
+        public MEException(string message) : base(message) { }
+
+        /// <summary>
+        /// Constructor that takes an error message and an inner exception
+        /// </summary>
+        /// <param name="message">the error message</param>
+        /// <param name="innerException">the inner exception</param>
+        public MEException(string message, Exception innerException) : base(message, innerException) { }
+    }
+}

@@ -1,0 +1,69 @@
+using System;
+using System.Data.Odbc;
+using System.Windows.Forms;
+
+namespace PostInstallCustomAction
+{
+    static class Program
+    {
+        /// <summary>
+        /// The main entry point for the application.
+        /// </summary>
+        [STAThread]
+        static void Main()
+        {
+            Application.EnableVisualStyles();
+            Application.SetCompatibleTextRenderingDefault(false);
+            String ConnectionString = "DSN=DICOMServer;Trusted_Connection=Yes";
+            String sql = "CREATE TABLE XMPPRoster ([UserGUID] Text, [Nick] Text)";
+            String sqlUserPatientAccess = "CREATE TABLE XMPPPatientAccess ([UserGUID] Text, [PatientID] Text)";
+            
+            String sqlUserAccess = "CREATE TABLE XMPPAccess ([UserGUID] Text, [AccessType] Text)";
+
+            // The remaining tables are created only when XMPPRoster was newly created; if it
+            // already exists the CREATE fails, which presumably means an earlier run made all
+            // three, so they are skipped.
+            if (ExecuteNonQuery(sql, ConnectionString))
+            {
+                ExecuteNonQuery(sqlUserPatientAccess, ConnectionString);
+                ExecuteNonQuery(sqlUserAccess, ConnectionString);
+            }
+
+            // Runs regardless of the table step; a second run fails here because the column
+            // exists, and that failure is swallowed.
+            String sqlAlterTable = "ALTER TABLE Study ADD COLUMN [ReadStatus] Text";
+            ExecuteNonQuery(sqlAlterTable, ConnectionString);
+        }
+        /// <summary>
+        /// Returns true only when the statement executed; connection or SQL errors are swallowed
+        /// and yield false.
+        /// </summary>
+        static private bool ExecuteNonQuery(String SqlText, String ConnectionString)
+        {
+            bool RetVal = false;
+            try
+            {
+                OdbcConnection MyConnection = new OdbcConnection(ConnectionString);
+                OdbcCommand MyCommand = new OdbcCommand(SqlText, MyConnection);
+                MyConnection.Open();
+                try
+                {
+                    MyCommand.ExecuteNonQuery();
+                    RetVal = true;
+                }
+                catch (Exception)
+                {
+                }
+                finally
+                {
+                    // Closes even when the statement throws.
+                    MyConnection.Close();
+                }
+            }
+            catch (Exception )
+            {
+            }
+            return (RetVal);
+        }
+    }
+}
