@@ -28,7 +28,7 @@ namespace SQLMigrator
     /// </summary>
     public void Callback(Migration.CallbackInfo Info)
     {
-      if (Info.mCurrentTask == Migration.CallbackInfo.Task.Connecting)
+      if (Info.mCurrentTask == Migration.CallbackInfo.Task.CONNECTING)
       {
         if (Info.mCompletedOperations == 0)
         {
@@ -41,7 +41,7 @@ namespace SQLMigrator
           mProgressDialog.SetStep(Info.mCompletedOperations);
         }
       }
-      else if (Info.mCurrentTask == Migration.CallbackInfo.Task.Cleaning)
+      else if (Info.mCurrentTask == Migration.CallbackInfo.Task.CLEANING)
       {
         if (Info.mCompletedOperations == 0)
         {
@@ -54,7 +54,7 @@ namespace SQLMigrator
           mProgressDialog.SetStep(Info.mCompletedOperations);
         }
       }
-      else if (Info.mCurrentTask == Migration.CallbackInfo.Task.Migrating)
+      else if (Info.mCurrentTask == Migration.CallbackInfo.Task.MIGRATING)
       {
         if (Info.mCompletedOperations == 0)
         {
@@ -71,7 +71,7 @@ namespace SQLMigrator
         }
       }
 
-      if (Info.mCurrentTask == Migration.CallbackInfo.Task.Disconnecting)
+      if (Info.mCurrentTask == Migration.CallbackInfo.Task.DISCONNECTING)
       {
         if (Info.mCompletedOperations == 0)
         {

@@ -190,7 +190,7 @@ namespace BeldeLor.Visualization.fentaTecWorkstation.Interfaces.Remoting.Clients
                 // Initialize must have succeeded first. Otherwise mRemoteObject is null, and the
                 // resulting NullReferenceException is caught and reported as false. The same
                 // precondition applies to every method below.
-                this.mRemoteObject.GetProtocolsByCriteria(strCMOVEXML, ref strProtocolListXML);
+                this.mRemoteObject.GetProtocolsByCriteria(strCMOVEXML, out strProtocolListXML);
                 return true;
             }
             catch (Exception ex)
@@ -328,7 +328,7 @@ namespace BeldeLor.Visualization.fentaTecWorkstation.Interfaces.Remoting.Clients
             {
                 // The out parameters are passed on as ref parameters to the remote call, which
                 // overwrites the zero values on success.
-                this.mRemoteObject.GetHPVisualizationServiceVersion(ref Major, ref Minor, ref Build, ref Revision);
+                this.mRemoteObject.GetHPVisualizationServiceVersion(out Major, out Minor, out Build, out Revision);
                 return true;
             }
             catch (Exception ex)
@@ -363,7 +363,7 @@ namespace BeldeLor.Visualization.fentaTecWorkstation.Interfaces.Remoting.Clients
             strEx = String.Empty ;
             try
             {
-                this.mRemoteObject.GetAliasTable (ref  strAliasTableXML);
+                this.mRemoteObject.GetAliasTable (out  strAliasTableXML);
                 return true ;
             }
             catch (Exception ex)

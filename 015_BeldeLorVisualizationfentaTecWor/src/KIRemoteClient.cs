@@ -131,7 +131,7 @@ namespace BeldeLor.Visualization.fentaTecWorkstation.Interfaces.Remoting.Clients
             {
                 // Initialize must have succeeded first. Otherwise the null proxy throws, and the
                 // call returns false with a null-reference message.
-                this.mRemoteObject.Load(strStudyUID, ref strKeyImages);
+                this.mRemoteObject.Load(strStudyUID, out strKeyImages);
                 return true;
             }
             catch (Exception ex)
@@ -188,7 +188,7 @@ namespace BeldeLor.Visualization.fentaTecWorkstation.Interfaces.Remoting.Clients
             strEx = String.Empty;
             try
             {
-                this.mRemoteObject.GetKIVisualizationServiceVersion(ref Major, ref Minor, ref Build, ref Revision);
+                this.mRemoteObject.GetKIVisualizationServiceVersion(out Major, out Minor, out Build, out Revision);
                 return true;
             }
             catch (Exception ex)
@@ -218,7 +218,7 @@ namespace BeldeLor.Visualization.fentaTecWorkstation.Interfaces.Remoting.Clients
                 // This uses the remote Load overload that takes a series id and a date range, not
                 // a separate remote method. The date strings are forwarded as given, with no
                 // parsing or format checks on this side.
-                this.mRemoteObject.Load(strStudyUID, strSeriesUserID, strFromDate, strToDate, ref keyImages);
+                this.mRemoteObject.Load(strStudyUID, strSeriesUserID, strFromDate, strToDate, out keyImages);
                 return true;
             }
             catch (Exception ex)

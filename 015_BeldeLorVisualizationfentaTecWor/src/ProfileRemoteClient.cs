@@ -132,7 +132,7 @@ namespace BeldeLor.Visualization.fentaTecWorkstation.Interfaces.Remoting.Clients
             {
                 // The profile and the existence flag are both passed as ref, so the server fills
                 // both in a single round trip.
-                this.mRemoteObject.GetUserProfile(strUsername, ref strProfile, ref bProfileExists);
+                this.mRemoteObject.GetUserProfile(strUsername, out strProfile, out bProfileExists);
                 return true;
             }
             catch (Exception ex)
@@ -188,7 +188,7 @@ namespace BeldeLor.Visualization.fentaTecWorkstation.Interfaces.Remoting.Clients
             strEx = String.Empty;
             try
             {
-                this.mRemoteObject.GetProfilesVisualizationServiceVersion(ref Major, ref Minor, ref Build, ref Revision);
+                this.mRemoteObject.GetProfilesVisualizationServiceVersion(out Major, out Minor, out Build, out Revision);
                 return true;
             }
             catch (Exception ex)
@@ -211,7 +211,7 @@ namespace BeldeLor.Visualization.fentaTecWorkstation.Interfaces.Remoting.Clients
             {
                 // Initialize must have succeeded before this call. A null proxy causes a caught
                 // exception and a false return.
-                this.mRemoteObject.GetLastUpdatedDate(strUsername, ref strProfile, ref bProfileExists);
+                this.mRemoteObject.GetLastUpdatedDate(strUsername, out strProfile, out bProfileExists);
                 return true;
             }
             catch (Exception ex)

@@ -275,7 +275,7 @@ namespace BeldeLor.VisualizationServices.BLL.HangingProtocols
 			//If the protocol is new, sets the ObjectState to New and adds the UID and creation date and time XML attributes if they don't exist.
 			if(isNew)
 			{
-				protocol.ObjectState = BusinessObjectStateEnum.New;
+				protocol.ObjectState = BusinessObjectStateEnum.Added;
 				
 
 				if(xmlUIDAttribute == null)
@@ -298,7 +298,7 @@ namespace BeldeLor.VisualizationServices.BLL.HangingProtocols
 
 			}
 			else //The ObjectState is Updated if everything exists that should exist for it to go to the database
-				protocol.ObjectState = BusinessObjectStateEnum.Updated;
+				protocol.ObjectState = BusinessObjectStateEnum.Modified;
 
 			//Gets the modified date and time from the protocol element
 			XmlAttribute xmlModifiedDateAndTimeAttribute = protocolNode.Attributes["ModifiedDateAndTime"];
@@ -348,7 +348,7 @@ namespace BeldeLor.VisualizationServices.BLL.HangingProtocols
 				//Skips building criteria for attributes that are blank, or for xmlns attributes
 				if(att.Value.Length > 0 && !att.Name.ToLower().StartsWith("xmlns"))
 				{
-					criterion = new Criterion(att.LocalName, att.Value, HPCriterionOperatorEnum.Equals);
+					criterion = new Criterion(att.LocalName, att.Value, HPCriterionOperatorEnum.Equal);
 					protocol.Criteria.Add(criterion);
 				}
 			}
@@ -363,7 +363,7 @@ namespace BeldeLor.VisualizationServices.BLL.HangingProtocols
 			
 			foreach(XmlNode xmlAttributeNode in xmlAttributesNodeList)
 			{
-				criterion = new Criterion(xmlAttributeNode.LocalName, xmlAttributeNode.Value, HPCriterionOperatorEnum.Equals);
+				criterion = new Criterion(xmlAttributeNode.LocalName, xmlAttributeNode.Value, HPCriterionOperatorEnum.Equal);
 				protocol.Criteria.Add(criterion);
 			}
 			#endregion
@@ -374,7 +374,7 @@ namespace BeldeLor.VisualizationServices.BLL.HangingProtocols
 			int priorsCnt = 0;
 			if(priorsList != null)
 				priorsCnt = priorsList.Count;
-			criterion = new Criterion("NumberOfPriors", priorsCnt.ToString(), HPCriterionOperatorEnum.Equals);
+			criterion = new Criterion("NumberOfPriors", priorsCnt.ToString(), HPCriterionOperatorEnum.Equal);
 			protocol.Criteria.Add(criterion);
 			#endregion
 		}

@@ -41,7 +41,7 @@ namespace BeldeLor.VisualizationServices.BLL.KeyImages
 			rootObject.Patients = new PatientCollection();
 			BeldeLor.VisualizationServices.Model.KeyImages.Patient patient = new BeldeLor.VisualizationServices.Model.KeyImages.Patient();
 			rootObject.Patients.Add(patient);
-			patient.ObjectState = BeldeLor.VisualizationServices.Model.BusinessObjectStateEnum.Clean;
+			patient.ObjectState = BeldeLor.VisualizationServices.Model.BusinessObjectStateEnum.Unchanged;
 
 			//Sets up the Studies collection to hold the requested study
 			patient.Studies = new StudyCollection();
@@ -58,7 +58,7 @@ namespace BeldeLor.VisualizationServices.BLL.KeyImages
 
 			//Adds the study to the studies collection of the patient
 			patient.Studies.Add(study);
-			study.ObjectState = BeldeLor.VisualizationServices.Model.BusinessObjectStateEnum.Clean;
+			study.ObjectState = BeldeLor.VisualizationServices.Model.BusinessObjectStateEnum.Unchanged;
 		
 			//Gets all of the series the study contains
 			study.Series = GetSeriesByStudyID(tranContext, study.ID);
@@ -133,7 +133,7 @@ namespace BeldeLor.VisualizationServices.BLL.KeyImages
 			
 			
 			rootObject.Patients.Add(patient);
-			patient.ObjectState = BeldeLor.VisualizationServices.Model.BusinessObjectStateEnum.Clean;
+			patient.ObjectState = BeldeLor.VisualizationServices.Model.BusinessObjectStateEnum.Unchanged;
 
 			//Sets up the Studies collection to hold the requested study
 			patient.Studies = new StudyCollection();
@@ -149,7 +149,7 @@ namespace BeldeLor.VisualizationServices.BLL.KeyImages
 				{
 					Study emptyStudy = new Study();
 					patient.Studies.Add(emptyStudy);
-					emptyStudy.ObjectState = BeldeLor.VisualizationServices.Model.BusinessObjectStateEnum.Clean;
+					emptyStudy.ObjectState = BeldeLor.VisualizationServices.Model.BusinessObjectStateEnum.Unchanged;
 					emptyStudy.Series = new SeriesCollection();
 
 					tranContext.CloseConnection();
@@ -158,7 +158,7 @@ namespace BeldeLor.VisualizationServices.BLL.KeyImages
 			}
 			//Adds the study to the studies collection of the patient
 			patient.Studies.Add(study);
-			study.ObjectState = BeldeLor.VisualizationServices.Model.BusinessObjectStateEnum.Clean;
+			study.ObjectState = BeldeLor.VisualizationServices.Model.BusinessObjectStateEnum.Unchanged;
 		
 			//Gets all of the series the study contains
 			study.Series = GetSeriesByStudyID(tranContext, study.ID, seriesUserID, fromDate, toDate);

@@ -629,9 +629,9 @@ namespace BeldeLor.VisualizationServices.CAL.HangingProtocols
 			case "NOT_EQUAL":
 				return HPCriterionOperatorEnum.NotEqual;
 			case "LESS_THAN":
-				return HPCriterionOperatorEnum.LessThan;
+				return HPCriterionOperatorEnum.Less;
 			case "GREATER_THAN":
-				return HPCriterionOperatorEnum.GreaterThan;
+				return HPCriterionOperatorEnum.Greater;
 			case "LESS_OR_EQUAL":
 				return HPCriterionOperatorEnum.LessOrEqual;
 			case "GREATER_OR_EQUAL":

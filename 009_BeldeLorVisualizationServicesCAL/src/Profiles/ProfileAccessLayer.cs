@@ -41,7 +41,7 @@ namespace BeldeLor.VisualizationServices.CAL.Profiles
 			    // no existing record ID. Only the user ID and the profile text come from the
 			    // caller.
 			    obj.Initialize(Guid.Empty, userID, profile);
-                obj.ObjectState = BusinessObjectStateEnum.Fresh;
+                obj.ObjectState = BusinessObjectStateEnum.Added;
 
 				ProfilesBLL.UpdateUserProfile(obj);
 			}

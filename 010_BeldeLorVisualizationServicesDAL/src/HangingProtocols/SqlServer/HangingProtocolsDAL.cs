@@ -350,10 +350,10 @@ namespace BeldeLor.VisualizationServices.DAL.HangingProtocols.SqlServer
 			{
 				switch (protocol.ObjectState)
 				{
-					case Model.BusinessObjectStateEnum.New:
+					case Model.BusinessObjectStateEnum.Added:
 						AddProtocolRecord(tranContext, protocol);
 						break;
-					case Model.BusinessObjectStateEnum.Changed:
+					case Model.BusinessObjectStateEnum.Modified:
 						UpdateProtocolRecord(tranContext, protocol);
 						break;
                     case Model.BusinessObjectStateEnum.Deleted:
@@ -714,12 +714,10 @@ namespace BeldeLor.VisualizationServices.DAL.HangingProtocols.SqlServer
                 case HPCriterionOperatorEnum.Greater:
 					str = ">";
 					break;
-                // NotGreater maps to "<=" and NotLess maps to ">=". These are the inverses of the
-                // names, not typos.
-                case HPCriterionOperatorEnum.NotGreater:
+                case HPCriterionOperatorEnum.LessOrEqual:
 					str = "<=";
 					break;
-                case HPCriterionOperatorEnum.NotLess:
+                case HPCriterionOperatorEnum.GreaterOrEqual:
 					str = ">=";
 					break;
                 // This operator is written as the word CONTAINS rather than a symbol. The other

@@ -45,14 +45,14 @@ namespace BeldeLor.VisualizationServices.DAL.KeyImages.SqlServer
 			// no database call.
 			switch (patient.ObjectState)
 			{
-				case BusinessObjectStateEnum.New:
+				case BusinessObjectStateEnum.Added:
 					AddPatientRecord(tranContext, patient);
 					break;
 
-				case BusinessObjectStateEnum.ToBeDeleted:
+				case BusinessObjectStateEnum.Deleted:
 					break;
 
-				case BusinessObjectStateEnum.Changed:
+				case BusinessObjectStateEnum.Modified:
 					break;
 			} // switch
 		}
@@ -244,11 +244,11 @@ namespace BeldeLor.VisualizationServices.DAL.KeyImages.SqlServer
 
 			switch (study.ObjectState)
 			{
-				case BusinessObjectStateEnum.New:
+				case BusinessObjectStateEnum.Added:
 					AddStudyRecord(tranContext, study, patientID);
 					break;
 
-				case BusinessObjectStateEnum.ToBeDeleted:
+				case BusinessObjectStateEnum.Deleted:
 					string studyUID= study.OwnerStudyUID;
 					// The stored ID is looked up by owner study UID before deleting, so the delete
 					// does not depend on the in-memory object's ID.
@@ -256,7 +256,7 @@ namespace BeldeLor.VisualizationServices.DAL.KeyImages.SqlServer
 					DeleteStudyRecord(tranContext, s.ID);
 					break;
 
-				case BusinessObjectStateEnum.Changed:
+				case BusinessObjectStateEnum.Modified:
 					break;
 
 				// Any state other than the three listed is treated as a new study and inserted.
@@ -509,15 +509,15 @@ namespace BeldeLor.VisualizationServices.DAL.KeyImages.SqlServer
 			// A series in any other state is skipped.
 			switch (series.ObjectState)
 			{
-				case BusinessObjectStateEnum.New:
+				case BusinessObjectStateEnum.Added:
 					AddSeriesRecord(tranContext, series, studyID);
 					break;
 
-				case BusinessObjectStateEnum.Changed:
+				case BusinessObjectStateEnum.Modified:
 					UpdateSeriesRecord(tranContext, series);
 					break;
 
-				case BusinessObjectStateEnum.ToBeDeleted:
+				case BusinessObjectStateEnum.Deleted:
 					DeleteSeriesRecord(tranContext, series.ID);
 					break;
 			} // switch
@@ -807,15 +807,15 @@ namespace BeldeLor.VisualizationServices.DAL.KeyImages.SqlServer
 
 			switch (image.ObjectState)
 			{
-				case BusinessObjectStateEnum.New:
+				case BusinessObjectStateEnum.Added:
 					AddImageRecord(tranContext, image, seriesID);
 					break;
 
-				case BusinessObjectStateEnum.Changed:
+				case BusinessObjectStateEnum.Modified:
 					UpdateImageRecord(tranContext, image);
 					break;
 
-				case BusinessObjectStateEnum.ToBeDeleted:
+				case BusinessObjectStateEnum.Deleted:
 					DeleteImageRecord(tranContext, image.ID);
 					break;
 			} // switch

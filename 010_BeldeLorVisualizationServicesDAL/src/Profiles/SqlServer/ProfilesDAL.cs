@@ -156,12 +156,12 @@ namespace BeldeLor.VisualizationServices.DAL.Profiles.SqlServer
             }
 
             switch (userProfile.ObjectState) {
-                case BusinessObjectStateEnum.Created:
+                case BusinessObjectStateEnum.Added:
                     // Inserting new user profile
                     AddUserProfileRecord(tranContext, userProfile);
                     break;
 
-                case BusinessObjectStateEnum.Updated:
+                case BusinessObjectStateEnum.Modified:
                     // UserProfile is an ADD-ONLY class
                     break;
 

@@ -1,0 +1,7 @@
+#!/bin/bash
+# Builds every part and runs the tests under Mono, with the services that the tests need.
+set -e
+cd "$(dirname "$0")"
+export MONO_IOMAP=all
+dotnet build BeldeLor.sln -nologo -v:q
+dotnet test tests/BeldeLor.Tests.csproj --no-build -nologo "$@"
