@@ -4,4 +4,5 @@ set -e
 cd "$(dirname "$0")"
 export MONO_IOMAP=all
 dotnet build BeldeLor.sln -nologo -v:q
-dotnet test tests/BeldeLor.Tests.csproj --no-build -nologo "$@"
+# WinForms code in the tests needs a display.
+xvfb-run -a dotnet test tests/BeldeLor.Tests.csproj --no-build -nologo "$@"

@@ -162,13 +162,10 @@ namespace SQLMigration
                                 // are never fetched.
                                 TR.XmlResolver          = null;
                                 Settings                = new XmlReaderSettings();
-                                // XmlReader.Create copies the settings when it is called, so
-                                // validation type and schemas set after this line may not apply to
-                                // R.
-                                R                       = XmlReader.Create(TR, Settings);
-
                                 Settings.ValidationType = ValidationType.Schema;
                                 Settings.Schemas        = SS;
+
+                                R                       = XmlReader.Create(TR, Settings);
 
                                 while (R.Read()) ;
                         }
