@@ -4,5 +4,7 @@ set -e
 cd "$(dirname "$0")"
 export MONO_IOMAP=all
 dotnet build BeldeLor.sln -nologo -v:q
+# The remoting service (and the SQL Server stand-in it needs), run from the binaries just built.
+013_BeldeLorVisualizationServicesRem/start.sh restart
 # WinForms code in the tests needs a display.
 xvfb-run -a dotnet test tests/BeldeLor.Tests.csproj --no-build -nologo "$@"

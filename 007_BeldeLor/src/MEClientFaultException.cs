@@ -1,10 +1,12 @@
 using System;
+using System.Runtime.Serialization;
 
 namespace BeldeLor
 {
     /// <summary>
     /// Client fault exception
     /// </summary>
+    [Serializable]
     public class MEClientFaultException : MEException
     {
         // //////////////////////////////////////////////////////////////////////
@@ -27,5 +29,10 @@ namespace BeldeLor
         /// <param name="message">the error message</param>
         /// <param name="innerException">the inner exception</param>
         public MEClientFaultException(string message, Exception innerException) : base(message, innerException) { }
+
+        /// <summary>
+        /// Constructor that rebuilds the exception on the remoting client
+        /// </summary>
+        protected MEClientFaultException(SerializationInfo info, StreamingContext context) : base(info, context) { }
     }
 }

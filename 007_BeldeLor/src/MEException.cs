@@ -1,10 +1,12 @@
 using System;
+using System.Runtime.Serialization;
 
 namespace BeldeLor
 {
     /// <summary>
     /// The base class for BeldeLor exceptions
     /// </summary>
+    [Serializable]
     public class MEException : Exception
     {
         /// <summary>
@@ -24,5 +26,10 @@ namespace BeldeLor
         /// <param name="message">the error message</param>
         /// <param name="innerException">the inner exception</param>
         public MEException(string message, Exception innerException) : base(message, innerException) { }
+
+        /// <summary>
+        /// Constructor that rebuilds the exception on the remoting client
+        /// </summary>
+        protected MEException(SerializationInfo info, StreamingContext context) : base(info, context) { }
     }
 }
