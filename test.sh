@@ -6,5 +6,10 @@ export MONO_IOMAP=all
 dotnet build BeldeLor.sln -nologo -v:q
 # The remoting service (and the SQL Server stand-in it needs), run from the binaries just built.
 013_BeldeLorVisualizationServicesRem/start.sh restart
+# The auditor service.
+005_BeldeLor/start.sh
+# The XMPP program's hosts: the DICOMServer DSN, 014's tables, the registry values, the account server.
+export ODBCINI="$PWD/stubs/dicomserver/odbc.ini"
+stubs/xmpp/start.sh
 # WinForms code in the tests needs a display.
 xvfb-run -a dotnet test tests/BeldeLor.Tests.csproj --no-build -nologo "$@"

@@ -123,13 +123,13 @@ namespace BeldeLor.Visualization.fentaTecWorkstation.WindowsService.fentaTecAudi
 				verifyMessageXMLFormat = new XmlTextReader(strMessageXML, XmlNodeType.Document, null);
 				verifyMessageXMLFormat.XmlResolver = null;
 				settings = new XmlReaderSettings();
+				settings.ValidationType = ValidationType.Schema;
+				settings.Schemas.Add(mAuditorSchema);
 				if(verifyMessageXMLFormat != null && settings != null)
 					verifyMessageXMLSchema = XmlReader.Create(verifyMessageXMLFormat, settings);
 				
 				if(verifyMessageXMLSchema != null)
 				{
-					settings.Schemas.Add(mAuditorSchema);
-					
 					while (verifyMessageXMLSchema.Read());
 				}
 			}

@@ -1,0 +1,71 @@
+using System;
+using System.Threading;
+using System.Xml;
+using Xunit;
+
+namespace BeldeLor.Tests.Auditor
+{
+    /// <summary>
+    /// Job 8: audit messages written through AuditorClient to the service that 005_BeldeLor/start.sh
+    /// runs.
+    /// </summary>
+    public class AuditorJobTests
+    {
+        private static string Message(string id)
+        {
+            return "<AuditMessage Id=\"" + id + "\" User=\"jdoe\">Study 1.2.3 opened</AuditMessage>";
+        }
+
+        private static XmlElement WaitForMessage(string id)
+        {
+            for (int i = 0; i < 100; i++)
+            {
+                try
+                {
+                    foreach (XmlDocument file in AuditorService.DaysFiles())
+                    {
+                        XmlElement message = (XmlElement)file.SelectSingleNode("/Audit/AuditMessage[@Id='" + id + "']");
+                        if (message != null)
+                            return message;
+                    }
+                }
+                catch (XmlException)
+                {
+                    // read while the service was rewriting the file's end
+                }
+                Thread.Sleep(100);
+            }
+            return null;
+        }
+
+        [Fact]
+        public void MessagesLandInsideAuditInTheDaysFileAndAnInvalidOneIsRefused()
+        {
+            AppDomain domain;
+            AuditorClientHost client = AuditorClientHost.Create(out domain);
+            try
+            {
+                string strEx;
+                string first = Guid.NewGuid().ToString("N"), second = Guid.NewGuid().ToString("N");
+                Assert.True(client.Initialize(AuditorService.Uri, out strEx), strEx);
+
+                Assert.True(client.WriteLogEntry(Message(first), out strEx), strEx);
+                Assert.NotNull(WaitForMessage(first));
+
+                // The write is asynchronous: the refusal comes back with the next write.
+                Assert.True(client.WriteLogEntry("<AuditMessage Id=\"refused\">unclosed", out strEx), strEx);
+                Assert.Equal("AuditorRemoteClient.WriteLogEntryCB --> mMsgDelegate.EndInvoke(ar) failed", client.WaitForAsyncFailure());
+                Assert.False(client.WriteLogEntry(Message(second), out strEx));
+                Assert.Equal("AuditorRemoteClient.WriteLogEntryCB --> mMsgDelegate.EndInvoke(ar) failed", strEx);
+
+                XmlElement landed = WaitForMessage(second);
+                Assert.NotNull(landed);
+                Assert.Equal("Study 1.2.3 opened", landed.InnerText);
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
+    }
+}
