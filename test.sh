@@ -5,6 +5,7 @@ cd "$(dirname "$0")"
 export MONO_IOMAP=all
 dotnet build BeldeLor.sln -nologo -v:q
 # The remoting service (and the SQL Server stand-in it needs), run from the binaries just built.
+stubs/SqlServer/start.sh
 013_BeldeLorVisualizationServicesRem/start.sh restart
 # The auditor service.
 005_BeldeLor/start.sh
