@@ -10,7 +10,7 @@ stubs/SqlServer/start.sh
 # The auditor service.
 005_BeldeLor/start.sh
 # The XMPP program's hosts: the DICOMServer DSN, 014's tables, the registry values, the account server.
-export ODBCINI="$PWD/stubs/dicomserver/odbc.ini"
+export ODBCINI="$PWD/stubs/dicomserver/odbc.ini" LD_LIBRARY_PATH="$PWD/build/native"
 stubs/xmpp/start.sh
 # WinForms code in the tests needs a display.
 xvfb-run -a dotnet test tests/BeldeLor.Tests.csproj --no-build -nologo "$@"

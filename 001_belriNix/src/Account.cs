@@ -125,6 +125,9 @@ namespace belriNix
 				System.IO.StreamReader responseReader = new System.IO.StreamReader(responseStream);
 				
 				string response = responseReader.ReadToEnd();
+				// Closing gives the connection back; only two per server are open at a time, so
+				// without this the third request in a session waits for ever.
+				responseReader.Close();
 
 				Log.Debug("Got response.");
 

@@ -35,6 +35,7 @@ namespace belriNix
             Form = form;
             Form.SetOnlineStatus(false);
             System.Threading.Thread pingThread = new System.Threading.Thread(new System.Threading.ThreadStart(PingThread));
+            pingThread.IsBackground = true;
             pingThread.Start();
         }
         public static void PingThread()

@@ -22,10 +22,11 @@ namespace belriNix
         public static fentaTec_XMPP_GUI form = null;
 
         /// <summary>
-        /// Empty body: every status and error message sent here is dropped.
+        /// Shown from the calling thread, with no owner window, like the registration output.
         /// </summary>
         public static void ShowServiceMessage(string message)
         {
+            MessageBox.Show(message, serviceName);
         }
 		/// <summary>
 		/// Setup fentaTec XMPP service, including registration and polling.
@@ -83,8 +84,7 @@ namespace belriNix
 				}
 				else //service already running
 				{
-                    // Runs on the caller's thread. The WaitForStatus timeout is 10 s, and failures
-                    // only reach the empty ShowServiceMessage.
+                    // Runs on the caller's thread. The WaitForStatus timeout is 10 s.
                     ShowServiceMessage(serviceName + " already running.");
 				}
 			}
@@ -267,6 +267,7 @@ namespace belriNix
 		public static void StartPollingStatus()
 		{
 			Thread pollThread = new Thread(new ThreadStart(PollStatus));
+			pollThread.IsBackground = true;
 			pollThread.Start();
 		}
 		/// <summary>
@@ -275,8 +276,7 @@ namespace belriNix
 		/// </summary>
 		private static void PollStatus()
 		{
-			// Never ends. The thread is a foreground thread, so it keeps the process alive after
-			// the form closes.
+			// Never ends. The thread is a background thread, so it ends with the process.
 			while (true)
 			{
 				SetStatus();
