@@ -7,6 +7,8 @@ dotnet build BeldeLor.sln -nologo -v:q
 # The remoting service (and the SQL Server stand-in it needs), run from the binaries just built.
 stubs/SqlServer/start.sh
 013_BeldeLorVisualizationServicesRem/start.sh restart
+# The web services (with the authentication server stand-in).
+WebServices/start.sh
 # The auditor service.
 005_BeldeLor/start.sh
 # The XMPP program's hosts: the DICOMServer DSN, 014's tables, the registry values, the account server.
