@@ -170,6 +170,9 @@ namespace BeldeLor.Visualization.fentaTecWorkstation.WindowsService.fentaTecAudi
 
 		private AuditorSchemaValidatior mSchemaValidator;
 
+		// one call at a time chooses the day's file and writes to it
+		private static object mWriteLock = new object();
+
 		#endregion
 		
 		
@@ -240,28 +243,32 @@ namespace BeldeLor.Visualization.fentaTecWorkstation.WindowsService.fentaTecAudi
 			  {
 					bool bNewFile = false;
 					
-					string strLoggingFilePathName = AuditorCommonLib.CreateAuditorLoggingFilePathName();
+					string strLoggingFilePathName;
+					lock(mWriteLock)
+					{
+						strLoggingFilePathName = AuditorCommonLib.CreateAuditorLoggingFilePathName();
 
-					FileStream logFile = new FileStream(strLoggingFilePathName, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
-					StreamWriter logFileWriter = new StreamWriter(logFile);
+						FileStream logFile = new FileStream(strLoggingFilePathName, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
+						StreamWriter logFileWriter = new StreamWriter(logFile);
 					
-					if(logFile.Length < 10)
-					{
-						bNewFile = true;
-						logFileWriter.WriteLine("<Audit>");
-						logFileWriter.WriteLine(messageXML);
-						logFileWriter.WriteLine("</Audit>");
-					}
-					else
-					{
-						logFileWriter.BaseStream.Seek(logFileWriter.BaseStream.Length - 10, SeekOrigin.Begin);
-						logFileWriter.WriteLine(messageXML);
-						logFileWriter.WriteLine("</Audit>");
-					}
+						if(logFile.Length < 10)
+						{
+							bNewFile = true;
+							logFileWriter.WriteLine("<Audit>");
+							logFileWriter.WriteLine(messageXML);
+							logFileWriter.WriteLine("</Audit>");
+						}
+						else
+						{
+							logFileWriter.BaseStream.Seek(logFileWriter.BaseStream.Length - 10, SeekOrigin.Begin);
+							logFileWriter.WriteLine(messageXML);
+							logFileWriter.WriteLine("</Audit>");
+						}
 					
-					logFileWriter.Flush();
-					logFile.Close();
-					logFile = null;
+						logFileWriter.Flush();
+						logFile.Close();
+						logFile = null;
+					}
 					
 					if(bNewFile)
 					{

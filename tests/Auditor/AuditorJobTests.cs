@@ -46,11 +46,18 @@ namespace BeldeLor.Tests.Auditor
             try
             {
                 string strEx;
-                string first = Guid.NewGuid().ToString("N"), second = Guid.NewGuid().ToString("N");
+                string second = Guid.NewGuid().ToString("N");
+                string[] first = new string[20];
                 Assert.True(client.Initialize(AuditorService.Uri, out strEx), strEx);
 
-                Assert.True(client.WriteLogEntry(Message(first), out strEx), strEx);
-                Assert.NotNull(WaitForMessage(first));
+                // Written back to back, the messages reach the service on several threads at once.
+                for (int i = 0; i < first.Length; i++)
+                {
+                    first[i] = Guid.NewGuid().ToString("N");
+                    Assert.True(client.WriteLogEntry(Message(first[i]), out strEx), strEx);
+                }
+                foreach (string id in first)
+                    Assert.NotNull(WaitForMessage(id));
 
                 // The write is asynchronous: the refusal comes back with the next write.
                 Assert.True(client.WriteLogEntry("<AuditMessage Id=\"refused\">unclosed", out strEx), strEx);
