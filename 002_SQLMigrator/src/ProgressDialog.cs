@@ -217,6 +217,9 @@ namespace SQLMigrator
       migrationThread.IsBackground = true;
       dlg.SetThreadObject(migrationThread);
 
+      // The dialog's handle exists before the thread starts, so that the thread's calls are queued
+      // to this thread even when the migration fails at once.
+      IntPtr dialogHandle = dlg.Handle;
       migrationThread.Start();
 
       // Returns when CloseIt closes the dialog.
