@@ -1,8 +1,8 @@
 #!/bin/bash
 # Starts the XMPP settings program belriNix (001) with the stand-ins it talks to: stubs/xmpp/start.sh
 # prepares MariaDB with the DICOMServer DSN and its XMPP tables, the installer's registry values and
-# the account server stand-in (127.0.0.1:8089); the program itself registers and starts the XMPP
-# service stand-in. Runs under xvfb-run when there is no display.
+# the account server stand-in (127.0.0.1:8089); the program itself registers the XMPP service
+# stand-in, which its Service tab starts. Runs under xvfb-run when there is no display.
 set -e
 root="$(cd "$(dirname "$0")/.." && pwd)"
 export ODBCINI="$root/stubs/dicomserver/odbc.ini" MONO_IOMAP=all
