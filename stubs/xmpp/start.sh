@@ -30,6 +30,11 @@ settings.SetValue("Secondary Database Connection String", "DSN=DICOMServer");
 settings.Close();
 Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@"SOFTWARE\fentaTec Medical\fentaTec\XMPP").Close();'
 
+# The service's registration outlives its build: one left by another checkout is dropped, and
+# belriNix registers this build's service on its start.
+registration="${BELDELOR_SERVICES:-/tmp/beldelor-services}/fentaTec_FusionXMP_service.service"
+[ ! -f "$registration" ] || grep -qxF "$root/build/fentaTecXmppService/fentaTecXmppService.exe" "$registration" || rm "$registration"
+
 listening() { (exec 3<>/dev/tcp/127.0.0.1/8089) 2>/dev/null; }
 if ! listening; then
   nohup mono "$root/build/AccountServer/AccountServer.exe" > /tmp/beldelor-account-server.log 2>&1 &
