@@ -1,4 +1,7 @@
 using System;
+using System.IO;
+using System.Xml.Schema;
+using BeldeLor.VisualizationServices.CAL.HangingProtocols;
 using BeldeLor.Visualization.fentaTecWorkstation.Interfaces.Remoting.Clients;
 using Xunit;
 
@@ -84,6 +87,18 @@ namespace BeldeLor.Tests.Remoting
             Assert.False(ok);
             Assert.StartsWith("HPRemoteClient::" + method + " --> ", strEx);
             Assert.Contains(named, strEx);
+        }
+
+        [Fact]
+        public void AnAliasTableThatBreaksItsSchemaIsRefused()
+        {
+            string schemas = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Schema"), table = Path.GetTempFileName(), strAliasTable;
+            File.WriteAllText(table, "<AliasTable xmlns=\"" + Service.HPNamespace + "\"><Rule Attribute=\"Modality\"><Alias>CT</Alias></Rule></AliasTable>");
+            HPAccessLayer layer = new HPAccessLayer(log4net.LogManager.GetLogger(typeof(HPAccessLayerTests)), Path.Combine(schemas, "HP-CMOVE.xsd"),
+                Path.Combine(schemas, "HP-ProtocolList.xsd"), Path.Combine(schemas, "HP-AliasTable.xsd"), table, "");
+
+            Assert.Throws<XmlSchemaValidationException>(() => layer.GetAliasTable(out strAliasTable));
+            File.Delete(table);
         }
 
         [Fact]

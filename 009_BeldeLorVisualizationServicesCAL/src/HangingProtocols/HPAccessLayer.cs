@@ -86,9 +86,9 @@ namespace BeldeLor.VisualizationServices.CAL.HangingProtocols
 	          {	
 	              tr = new XmlTextReader(this._aliasTableFileName);
 	              XmlReaderSettings settings = new XmlReaderSettings();
-                  validator = XmlReader.Create(tr, settings);
 	              settings.ValidationType = ValidationType.Schema;
 	              settings.Schemas = this._aliasTableSchema;
+                  validator = XmlReader.Create(tr, settings);
 	              // The loop reads the whole file only so that validation runs over every node.
 	              // Nothing is kept from this pass.
 	              do 

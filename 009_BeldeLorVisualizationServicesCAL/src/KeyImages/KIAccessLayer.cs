@@ -52,9 +52,12 @@ namespace BeldeLor.VisualizationServices.CAL.KeyImages
 		      XmlReaderSettings settings = new XmlReaderSettings();
 		      settings.ValidationType = ValidationType.Schema;
 		      settings.Schemas = _SchemaCollection;
+		      // An element outside the schema's namespace is only a warning: it is refused as well.
+		      settings.ValidationFlags |= XmlSchemaValidationFlags.ReportValidationWarnings;
+		      settings.ValidationEventHandler += delegate(object sender, ValidationEventArgs e) { throw e.Exception; };
 		      StringReader stream = new StringReader(keyImageData);		
 		      validator = XmlReader.Create(stream, settings);
-		      // The loop reads only to drive validation. Any schema error throws before
+		      // The loop reads only to drive validation. Any schema error or warning throws before
 		      // deserialization starts.
 		      while (validator.Read()){}
 		  
