@@ -40,6 +40,7 @@ namespace BeldeLor.Visualization.fentaTecWorkstation.WindowsService.fentaTecAudi
 			{
 			    if(mCompactEvent.WaitOne(0, true))
 			    {
+			        mCompactEvent.Reset();
 					try
 					{
 						ProcessStartInfo processInfo = new ProcessStartInfo("compact.exe");
@@ -47,15 +48,15 @@ namespace BeldeLor.Visualization.fentaTecWorkstation.WindowsService.fentaTecAudi
 						string s = ch.ToString();
 						processInfo.Arguments = "/C " + s + mLogFilename + s;
 
-						Process.Start(processInfo);
+						using (Process compactProcess = Process.Start(processInfo))
+						{
+						}
 
 						processInfo = null;
 					}
 					catch (Exception)
 					{
 					}
-
-			        mCompactEvent.Reset();
 			    }
 				
 				//sleep
@@ -98,7 +99,10 @@ namespace BeldeLor.Visualization.fentaTecWorkstation.WindowsService.fentaTecAudi
 			{
 				try
 				{
-					mAuditorSchema = System.Xml.Schema.XmlSchema.Read(new XmlTextReader(strSchemaURL), null);
+					using (XmlTextReader schemaReader = new XmlTextReader(strSchemaURL))
+					{
+						mAuditorSchema = System.Xml.Schema.XmlSchema.Read(schemaReader, null);
+					}
 				}
 				catch (Exception e)
 				{
@@ -249,25 +253,31 @@ namespace BeldeLor.Visualization.fentaTecWorkstation.WindowsService.fentaTecAudi
 						strLoggingFilePathName = AuditorCommonLib.CreateAuditorLoggingFilePathName();
 
 						FileStream logFile = new FileStream(strLoggingFilePathName, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
-						StreamWriter logFileWriter = new StreamWriter(logFile);
-					
-						if(logFile.Length < 10)
+						try
 						{
-							bNewFile = true;
-							logFileWriter.WriteLine("<Audit>");
-							logFileWriter.WriteLine(messageXML);
-							logFileWriter.WriteLine("</Audit>");
-						}
-						else
-						{
-							logFileWriter.BaseStream.Seek(logFileWriter.BaseStream.Length - 10, SeekOrigin.Begin);
-							logFileWriter.WriteLine(messageXML);
-							logFileWriter.WriteLine("</Audit>");
-						}
+							StreamWriter logFileWriter = new StreamWriter(logFile);
 					
-						logFileWriter.Flush();
-						logFile.Close();
-						logFile = null;
+							if(logFile.Length < 10)
+							{
+								bNewFile = true;
+								logFileWriter.WriteLine("<Audit>");
+								logFileWriter.WriteLine(messageXML);
+								logFileWriter.WriteLine("</Audit>");
+							}
+							else
+							{
+								logFileWriter.BaseStream.Seek(logFileWriter.BaseStream.Length - 10, SeekOrigin.Begin);
+								logFileWriter.WriteLine(messageXML);
+								logFileWriter.WriteLine("</Audit>");
+							}
+					
+							logFileWriter.Flush();
+						}
+						finally
+						{
+							logFile.Close();
+							logFile = null;
+						}
 					}
 					
 					if(bNewFile)
@@ -281,7 +291,7 @@ namespace BeldeLor.Visualization.fentaTecWorkstation.WindowsService.fentaTecAudi
 								Dacl blah = lsdw.Dacl;
 								blah.SetEmpty();
 								blah.AddAce(new AceAccessAllowed(Sids.Admins, (AccessType)AccessTypeFlags.GENERIC_ALL));
-								blah.AddAce(new AceAccessAllowed(Sids.Users, (AccessType)AccessTypeFlags.GENERIC_ALL));
+								blah.AddAce(new AceAccessAllowed(Sids.Users, (AccessType)AccessTypeFlags.GENERIC_READ));
 								blah.AddAce(new AceAccessAllowed(AuditorCommonLib.GetCurrentProcessUser(), (AccessType)AccessTypeFlags.GENERIC_ALL));
 								
 								lsdw.SetDacl(blah);

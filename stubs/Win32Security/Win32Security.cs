@@ -26,6 +26,7 @@ namespace Microsoft.Win32.Security
     public enum AccessTypeFlags : uint
     {
         GENERIC_ALL = 0x10000000,
+        GENERIC_READ = 0x80000000,
     }
 
     [Flags]
@@ -82,10 +83,12 @@ namespace Microsoft.Win32.Security
 
         internal override FileSystemAccessRule ToRule()
         {
-            // A file maps GENERIC_ALL to all of its specific rights.
+            // A file maps GENERIC_ALL to all of its specific rights, GENERIC_READ to its read rights.
             uint mask = (uint)mAccessType;
             FileSystemRights rights = (mask & (uint)AccessTypeFlags.GENERIC_ALL) != 0
                 ? FileSystemRights.FullControl
+                : (mask & (uint)AccessTypeFlags.GENERIC_READ) != 0
+                ? FileSystemRights.Read
                 : (FileSystemRights)mask;
             return new FileSystemAccessRule(mSid.Identifier, rights, AccessControlType.Allow);
         }
