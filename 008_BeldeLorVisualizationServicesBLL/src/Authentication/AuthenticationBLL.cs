@@ -49,9 +49,18 @@ namespace BeldeLor.VisualizationServices.BLL.Authentication
 				//Writes the bytes to the authentication server's network stream
 				authenticationStream.Write(bytesSent, 0, bytesSent.Length);
 
-				//Initializes the received bytes array and reads the authentication server's response bytes into the bytesReceived byte array
+				//Initializes the received bytes array and reads the authentication server's response bytes into the bytesReceived byte array,
+				//until the message end sequence has arrived or the server closes the connection
 				bytesReceived = new byte[100];
-				readLength = authenticationStream.Read(bytesReceived, 0, 100);
+				readLength = 0;
+				int read;
+				do
+				{
+					if(readLength == bytesReceived.Length)
+						Array.Resize(ref bytesReceived, bytesReceived.Length * 2);
+					read = authenticationStream.Read(bytesReceived, readLength, bytesReceived.Length - readLength);
+					readLength += read;
+				} while(read > 0 && !Encoding.UTF8.GetString(bytesReceived, 0, readLength).EndsWith(ConfigurationManager.AppSettings["MessageEndSequence"]));
 
 				//Closes the network stream and authentication server connection
 				authenticationStream.Close();
@@ -64,6 +73,10 @@ namespace BeldeLor.VisualizationServices.BLL.Authentication
 				if(_log.IsErrorEnabled)
 					_log.Error(err.Message, err);
 				throw err;
+			}
+			finally
+			{
+				authenticationConnection.Close();
 			}
 		}
 

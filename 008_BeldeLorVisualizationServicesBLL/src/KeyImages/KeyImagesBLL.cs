@@ -32,40 +32,47 @@ namespace BeldeLor.VisualizationServices.BLL.KeyImages
 
 			//Opens the connection
 			tranContext.OpenConnection();
+			try
+			{
 						
-			BeldeLor.VisualizationServices.Model.KeyImages.Root rootObject = new BeldeLor.VisualizationServices.Model.KeyImages.Root();
+				BeldeLor.VisualizationServices.Model.KeyImages.Root rootObject = new BeldeLor.VisualizationServices.Model.KeyImages.Root();
 			
 			
 
-			//Creates a new patient, which will contain this study.
-			rootObject.Patients = new PatientCollection();
-			BeldeLor.VisualizationServices.Model.KeyImages.Patient patient = new BeldeLor.VisualizationServices.Model.KeyImages.Patient();
-			rootObject.Patients.Add(patient);
-			patient.ObjectState = BeldeLor.VisualizationServices.Model.BusinessObjectStateEnum.Unchanged;
+				//Creates a new patient, which will contain this study.
+				rootObject.Patients = new PatientCollection();
+				BeldeLor.VisualizationServices.Model.KeyImages.Patient patient = new BeldeLor.VisualizationServices.Model.KeyImages.Patient();
+				rootObject.Patients.Add(patient);
+				patient.ObjectState = BeldeLor.VisualizationServices.Model.BusinessObjectStateEnum.Unchanged;
 
-			//Sets up the Studies collection to hold the requested study
-			patient.Studies = new StudyCollection();
+				//Sets up the Studies collection to hold the requested study
+				patient.Studies = new StudyCollection();
 
-			//Gets the study from the database corresponding to the given study UID
-			Study study = KeyImageDAL.GetStudyByOwnerStudyUID(tranContext, studyUID);
+				//Gets the study from the database corresponding to the given study UID
+				Study study = KeyImageDAL.GetStudyByOwnerStudyUID(tranContext, studyUID);
 
-			//If the study doesn't exist in the database, closes the connection and returns a null root to the caller.
-			if(study == null)
+				//If the study doesn't exist in the database, closes the connection and returns a null root to the caller.
+				if(study == null)
+				{
+					tranContext.CloseConnection();
+					return null;
+				}
+
+				//Adds the study to the studies collection of the patient
+				patient.Studies.Add(study);
+				study.ObjectState = BeldeLor.VisualizationServices.Model.BusinessObjectStateEnum.Unchanged;
+		
+				//Gets all of the series the study contains
+				study.Series = GetSeriesByStudyID(tranContext, study.ID);
+
+				//Closes the database and returns the root object to the caller
+				tranContext.CloseConnection();
+				return rootObject;
+			}
+			finally
 			{
 				tranContext.CloseConnection();
-				return null;
 			}
-
-			//Adds the study to the studies collection of the patient
-			patient.Studies.Add(study);
-			study.ObjectState = BeldeLor.VisualizationServices.Model.BusinessObjectStateEnum.Unchanged;
-		
-			//Gets all of the series the study contains
-			study.Series = GetSeriesByStudyID(tranContext, study.ID);
-
-			//Closes the database and returns the root object to the caller
-			tranContext.CloseConnection();
-			return rootObject;
 		}
 
 
@@ -122,50 +129,57 @@ namespace BeldeLor.VisualizationServices.BLL.KeyImages
 
 			//Opens the connection
 			tranContext.OpenConnection();
-						
-			BeldeLor.VisualizationServices.Model.KeyImages.Root rootObject = new BeldeLor.VisualizationServices.Model.KeyImages.Root();
-			
-			
-
-			//Creates a new patient, which will contain this study.
-			rootObject.Patients = new PatientCollection();
-			BeldeLor.VisualizationServices.Model.KeyImages.Patient patient = new BeldeLor.VisualizationServices.Model.KeyImages.Patient();
-			
-			
-			rootObject.Patients.Add(patient);
-			patient.ObjectState = BeldeLor.VisualizationServices.Model.BusinessObjectStateEnum.Unchanged;
-
-			//Sets up the Studies collection to hold the requested study
-			patient.Studies = new StudyCollection();
-
-			//Gets the study from the database corresponding to the given study UID
-			Study study = new Study();
-			if(studyUID != "")
+			try
 			{
-				study =  KeyImageDAL.GetStudyByOwnerStudyUID(tranContext, studyUID);
+						
+				BeldeLor.VisualizationServices.Model.KeyImages.Root rootObject = new BeldeLor.VisualizationServices.Model.KeyImages.Root();
+			
+			
 
-				//If the study doesn't exist in the database, adds an empty study, closes the connection and returns the root to the caller.
-				if(study == null)
+				//Creates a new patient, which will contain this study.
+				rootObject.Patients = new PatientCollection();
+				BeldeLor.VisualizationServices.Model.KeyImages.Patient patient = new BeldeLor.VisualizationServices.Model.KeyImages.Patient();
+			
+			
+				rootObject.Patients.Add(patient);
+				patient.ObjectState = BeldeLor.VisualizationServices.Model.BusinessObjectStateEnum.Unchanged;
+
+				//Sets up the Studies collection to hold the requested study
+				patient.Studies = new StudyCollection();
+
+				//Gets the study from the database corresponding to the given study UID
+				Study study = new Study();
+				if(studyUID != "")
 				{
-					Study emptyStudy = new Study();
-					patient.Studies.Add(emptyStudy);
-					emptyStudy.ObjectState = BeldeLor.VisualizationServices.Model.BusinessObjectStateEnum.Unchanged;
-					emptyStudy.Series = new SeriesCollection();
+					study =  KeyImageDAL.GetStudyByOwnerStudyUID(tranContext, studyUID);
 
-					tranContext.CloseConnection();
-					return rootObject;
+					//If the study doesn't exist in the database, adds an empty study, closes the connection and returns the root to the caller.
+					if(study == null)
+					{
+						Study emptyStudy = new Study();
+						patient.Studies.Add(emptyStudy);
+						emptyStudy.ObjectState = BeldeLor.VisualizationServices.Model.BusinessObjectStateEnum.Unchanged;
+						emptyStudy.Series = new SeriesCollection();
+
+						tranContext.CloseConnection();
+						return rootObject;
+					}
 				}
-			}
-			//Adds the study to the studies collection of the patient
-			patient.Studies.Add(study);
-			study.ObjectState = BeldeLor.VisualizationServices.Model.BusinessObjectStateEnum.Unchanged;
+				//Adds the study to the studies collection of the patient
+				patient.Studies.Add(study);
+				study.ObjectState = BeldeLor.VisualizationServices.Model.BusinessObjectStateEnum.Unchanged;
 		
-			//Gets all of the series the study contains
-			study.Series = GetSeriesByStudyID(tranContext, study.ID, seriesUserID, fromDate, toDate);
+				//Gets all of the series the study contains
+				study.Series = GetSeriesByStudyID(tranContext, study.ID, seriesUserID, fromDate, toDate);
 
-			//Closes the database and returns the root object to the caller
-			tranContext.CloseConnection();
-			return rootObject;
+				//Closes the database and returns the root object to the caller
+				tranContext.CloseConnection();
+				return rootObject;
+			}
+			finally
+			{
+				tranContext.CloseConnection();
+			}
 		}
 
 		private static BeldeLor.VisualizationServices.Model.KeyImages.SeriesCollection GetSeriesByStudyID(SqlTransactionContext tranContext, Guid studyID, string seriesUserID, string fromDate, string toDate)
