@@ -58,6 +58,16 @@ namespace BeldeLor.Tests.Remoting
             Assert.Equal(0, LoadBySeriesID(ki, studyUID, reader, tomorrow, "").SelectNodes("//Series").Count);
             // Without a study, the user's series of every study.
             Assert.Equal("Teaching", ((XmlElement)LoadBySeriesID(ki, "", resident, "", "").SelectSingleNode("//Series")).GetAttribute("Name"));
+
+            // Deleting a study that was never stored is no error.
+            Assert.True(ki.Save("<Root xmlns=\"urn:schemas-beldelor-com:keyimages\"><PatientList><Patient Command=\"Unchanged\"><StudyList>"
+                + "<Study Command=\"Delete\" OwnerStudyUID=\"" + studyUID + ".8\"><SeriesList /></Study></StudyList></Patient></PatientList></Root>", out strEx), strEx);
+
+            // A tree outside the schema's namespace is refused, not saved.
+            Assert.False(ki.Save("<Root><PatientList><Patient Command=\"Create\"><StudyList><Study Command=\"Create\" OwnerStudyUID=\"" + studyUID
+                + ".9\"><SeriesList>" + Series(studyUID + ".9", "Unchecked", reader) + "</SeriesList></Study></StudyList></Patient></PatientList></Root>", out strEx));
+            Assert.True(ki.Load(studyUID + ".9", out strKeyImages, out strEx), strEx);
+            Assert.Equal("", strKeyImages);
         }
     }
 }

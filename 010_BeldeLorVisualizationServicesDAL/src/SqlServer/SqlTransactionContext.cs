@@ -35,9 +35,8 @@ namespace BeldeLor.VisualizationServices.DAL.SqlServer
         #region Finalizer
         ~SqlTransactionContext()
         {
-            // Runs from the finalizer with disposing true, so it touches the managed connection
-            // even during finalization.
-            Dispose(true);
+            // The managed connection may already be finalized; it is left to its own finalizer.
+            Dispose(false);
         }
         #endregion
 
@@ -84,9 +83,10 @@ namespace BeldeLor.VisualizationServices.DAL.SqlServer
 
             // Closing actual connection
             try {
-                // Closing the connection does not clear _transaction, so a later commit or
-                // rollback uses the old transaction object.
+                // Closing the connection ends its transaction, so _transaction is cleared and a
+                // later GetTransaction starts a new one.
                 _connection.Close();
+                _transaction = null;
             } catch (SqlException exc) {
                 if (_log.IsErrorEnabled) {
                     _log.Error(exc.Message, exc);
@@ -146,9 +146,9 @@ namespace BeldeLor.VisualizationServices.DAL.SqlServer
 
             // Committing current transaction
             try {
-                // _transaction is not reset after commit, so GetTransaction keeps returning the
-                // completed transaction.
+                // _transaction is reset after commit, so GetTransaction starts a new one.
                 _transaction.Commit();
+                _transaction = null;
             } catch (System.Exception exc) {
                 if (_log.IsErrorEnabled) {
                     _log.Error(exc.Message, exc);
@@ -180,6 +180,7 @@ namespace BeldeLor.VisualizationServices.DAL.SqlServer
             // Rollbacking current transaction
             try {
                 _transaction.Rollback();
+                _transaction = null;
             } catch (System.Exception exc) {
                 if (_log.IsErrorEnabled) {
                     _log.Error(exc.Message, exc);

@@ -126,7 +126,7 @@ namespace BeldeLor.VisualizationServices.DAL.KeyImages.SqlServer
 					"KI_UpdatePatient",
 					(SqlParameter) coll["@PatientPatientID"],
 					(SqlParameter) coll["@PatientID"],
-					(SqlParameter) coll["@LastUpdatedOn"]);
+					(SqlParameter) coll["@LastModifiedOn"]);
 			}
 			catch (Exception ex)
 			{
@@ -187,9 +187,10 @@ namespace BeldeLor.VisualizationServices.DAL.KeyImages.SqlServer
 			tranContext.CloseConnection();
 
 			// Execute the stored procedure.
+			SqlDataReader reader = null;
 			try
 			{
-				SqlDataReader reader = SqlHelper.ExecuteReader((SqlConnection) tranContext.GetConnection(), CommandType.StoredProcedure,
+				reader = SqlHelper.ExecuteReader((SqlConnection) tranContext.GetConnection(), CommandType.StoredProcedure,
 					"KI_GetStudyByOwnerStudyUID", new SqlParameter[] { parm });
 				// When the procedure returns no rows this method returns null, not an empty Study;
 				// callers must check for null.
@@ -216,6 +217,8 @@ namespace BeldeLor.VisualizationServices.DAL.KeyImages.SqlServer
 			}
 			catch (Exception ex)
 			{
+				if (reader != null)
+					reader.Close();
 				// Log the error and pass it up the stack.
 				if (_log.IsErrorEnabled)
 					_log.Error(ex.Message, ex);
@@ -253,7 +256,9 @@ namespace BeldeLor.VisualizationServices.DAL.KeyImages.SqlServer
 					// The stored ID is looked up by owner study UID before deleting, so the delete
 					// does not depend on the in-memory object's ID.
 					Study s= GetStudyByOwnerStudyUID(tranContext, studyUID);
-					DeleteStudyRecord(tranContext, s.ID);
+					// A study that is not stored has nothing to delete.
+					if (s != null)
+						DeleteStudyRecord(tranContext, s.ID);
 					break;
 
 				case BusinessObjectStateEnum.Modified:
@@ -388,9 +393,10 @@ namespace BeldeLor.VisualizationServices.DAL.KeyImages.SqlServer
 			parm.Value= studyID;
 
 			// Execute the stored procedure.
+			SqlDataReader reader= null;
 			try
 			{
-				SqlDataReader reader= SqlHelper.ExecuteReader((SqlConnection) tranContext.GetConnection(),CommandType.StoredProcedure, "KI_GetSeriesByStudyID", new SqlParameter[] { parm });
+				reader= SqlHelper.ExecuteReader((SqlConnection) tranContext.GetConnection(),CommandType.StoredProcedure, "KI_GetSeriesByStudyID", new SqlParameter[] { parm });
 				// No rows gives a null collection, not an empty one.
 				if (reader.HasRows)
 				{
@@ -418,6 +424,8 @@ namespace BeldeLor.VisualizationServices.DAL.KeyImages.SqlServer
 			}
 			catch (Exception ex)
 			{
+				if (reader != null)
+					reader.Close();
 				// Log the error and pass it up the stack.
 				if (_log.IsErrorEnabled)
 					_log.Error(ex.Message, ex);
@@ -439,8 +447,8 @@ namespace BeldeLor.VisualizationServices.DAL.KeyImages.SqlServer
 
 			// Define a collection of parameters.
 			SqlParameter parm= new SqlParameter("@StudyID", SqlDbType.UniqueIdentifier);
-			// This branch depends on the hash code of the study ID.
-			if (studyID.GetHashCode() == 0)
+			// An empty study ID (no study given) is sent as a null value.
+			if (studyID == Guid.Empty)
 				parm.Value = null;
 			else
 				parm.Value = studyID;
@@ -453,11 +461,12 @@ namespace BeldeLor.VisualizationServices.DAL.KeyImages.SqlServer
 				parm1.Value=seriesUserID;
 
 			// Execute the stored procedure.
+			SqlDataReader reader= null;
 			try
 			{
 				// This overload calls a different procedure from the one above and also filters by
 				// user.
-				SqlDataReader reader= SqlHelper.ExecuteReader((SqlConnection) tranContext.GetConnection(),CommandType.StoredProcedure, "KI_GetKISeriesByStudyID", new SqlParameter[] { parm, parm1 });
+				reader= SqlHelper.ExecuteReader((SqlConnection) tranContext.GetConnection(),CommandType.StoredProcedure, "KI_GetKISeriesByStudyID", new SqlParameter[] { parm, parm1 });
 				if (reader.HasRows)
 				{
 					series= new SeriesCollection();
@@ -480,6 +489,8 @@ namespace BeldeLor.VisualizationServices.DAL.KeyImages.SqlServer
 			}
 			catch (Exception ex)
 			{
+				if (reader != null)
+					reader.Close();
 				// Log the error and pass it up the stack.
 				if (_log.IsErrorEnabled)
 					_log.Error(ex.Message, ex);
@@ -652,9 +663,10 @@ namespace BeldeLor.VisualizationServices.DAL.KeyImages.SqlServer
 			parm.Value= seriesID;
 
 			// Execute the stored procedure.
+			SqlDataReader reader= null;
 			try
 			{
-				SqlDataReader reader= SqlHelper.ExecuteReader((SqlConnection) tranContext.GetConnection(), CommandType.StoredProcedure,
+				reader= SqlHelper.ExecuteReader((SqlConnection) tranContext.GetConnection(), CommandType.StoredProcedure,
 					"KI_GetImagesBySeriesID", new SqlParameter[] { parm });
 				if (reader.HasRows)
 				{
@@ -693,6 +705,8 @@ namespace BeldeLor.VisualizationServices.DAL.KeyImages.SqlServer
 			}
 			catch (Exception ex)
 			{
+				if (reader != null)
+					reader.Close();
 				// Log the error and pass it up the stack.
 				if (_log.IsErrorEnabled)
 					_log.Error(ex.Message, ex);
@@ -734,9 +748,10 @@ namespace BeldeLor.VisualizationServices.DAL.KeyImages.SqlServer
 				parm2.Value = toDate;
 
 			// Execute the stored procedure.
+			SqlDataReader reader= null;
 			try
 			{
-				SqlDataReader reader= SqlHelper.ExecuteReader((SqlConnection) tranContext.GetConnection(), CommandType.StoredProcedure,
+				reader= SqlHelper.ExecuteReader((SqlConnection) tranContext.GetConnection(), CommandType.StoredProcedure,
 					"KI_GetKIImagesBySeriesID", new SqlParameter[] { parm, parm1, parm2 });
 				if (reader.HasRows)
 				{
@@ -775,6 +790,8 @@ namespace BeldeLor.VisualizationServices.DAL.KeyImages.SqlServer
 			}
 			catch (Exception ex)
 			{
+				if (reader != null)
+					reader.Close();
 				// Log the error and pass it up the stack.
 				if (_log.IsErrorEnabled)
 					_log.Error(ex.Message, ex);
@@ -915,7 +932,7 @@ namespace BeldeLor.VisualizationServices.DAL.KeyImages.SqlServer
 			SqlParameter parm6= new SqlParameter("@ImageSequence", SqlDbType.Int);
 			parm6.Value= image.SequenceIndex;
 
-			SqlParameter parm7= new SqlParameter("@ImagePresentationState", SqlDbType.Text);
+			SqlParameter parm7= new SqlParameter("@ImagePresentationState", SqlDbType.NText);
 			// The presentation state is written as its OuterXml text, or as SQL NULL when absent.
 			if (image.PresentationState != null)
 				parm7.Value= image.PresentationState.OuterXml;

@@ -44,9 +44,10 @@ namespace BeldeLor.VisualizationServices.DAL.Profiles.SqlServer
 
             // The not-found exception thrown inside this block is caught below, logged as an error
             // and rethrown, so callers see the same exception type.
+            SqlDataReader reader = null;
             try {
                 // Retrieving data for existing profile
-                SqlDataReader reader = SqlHelper.ExecuteReader(
+                reader = SqlHelper.ExecuteReader(
                     (SqlConnection)tranContext.GetConnection(),
                     CommandType.StoredProcedure,
                     "PR_GetUserProfileByUserID",
@@ -75,13 +76,17 @@ namespace BeldeLor.VisualizationServices.DAL.Profiles.SqlServer
                         userProfile.Initialize(userProfileID, userID, profileValue);
                     }
                 } else {
-                    // Thrown before Close, so the reader stays open on this path.
+                    // Thrown before Close; the catch below closes the reader.
                     throw new MEProfileNotFoundException("No profile found for user [" + userID + "]");
                 }
 
                 reader.Close();
             }
             catch (System.Exception ex) {
+                if (reader != null) {
+                    reader.Close();
+                }
+
                 if (_log.IsErrorEnabled) {
                     _log.Error(ex.Message, ex);
                 }
@@ -111,9 +116,10 @@ namespace BeldeLor.VisualizationServices.DAL.Profiles.SqlServer
             SqlParameter parameterUserID = new SqlParameter("@UserID", SqlDbType.NVarChar, 32);
             parameterUserID.Value = userID;
 
+            SqlDataReader reader = null;
             try {
                 // Retrieving data for existing profile
-                SqlDataReader reader = SqlHelper.ExecuteReader(
+                reader = SqlHelper.ExecuteReader(
                     (SqlConnection)tranContext.GetConnection(),
                     CommandType.StoredProcedure,
                     "PR_GetLastUpdatedDateByUserID",
@@ -135,6 +141,10 @@ namespace BeldeLor.VisualizationServices.DAL.Profiles.SqlServer
                 reader.Close();
             }
             catch (System.Exception ex) {
+                if (reader != null) {
+                    reader.Close();
+                }
+
                 if (_log.IsErrorEnabled) {
                     _log.Error(ex.Message, ex);
                 }
