@@ -57,14 +57,14 @@ namespace BeldeLor.Visualization.fentaTecWorkstation.Interfaces.SoapComm
 			catch(System.Web.Services.Protocols.SoapException ex)
 			{
 				// The service's own errorDetail text is used when present, and the generic fault
-				// message only when it is not.
-				node = ex.Detail.SelectSingleNode("./errorDetail");
+				// message when it is not or the fault carries no detail.
+				node = ex.Detail == null ? null : ex.Detail.SelectSingleNode("./errorDetail");
 				if(node != null)
 					strEx = "ProfileSoapComm.GetUserProfile --> " + node.InnerText;
 				else
 					strEx = "ProfileSoapComm.GetUserProfile --> " + ex.Message;
 
-				node2 = ex.Detail.SelectSingleNode("./errorNumber");
+				node2 = ex.Detail == null ? null : ex.Detail.SelectSingleNode("./errorNumber");
 				if(node2 != null)
 					strExNum = node2.InnerText;
 				return false;
@@ -129,13 +129,13 @@ namespace BeldeLor.Visualization.fentaTecWorkstation.Interfaces.SoapComm
 			}
 			catch(System.Web.Services.Protocols.SoapException ex)
 			{
-				node = ex.Detail.SelectSingleNode("./errorDetail");
+				node = ex.Detail == null ? null : ex.Detail.SelectSingleNode("./errorDetail");
 				if(node != null)
 					strEx = "ProfileSoapComm.GetLastUpdatedDate --> " + node.InnerText;
 				else
 					strEx = "ProfileSoapComm.GetLastUpdatedDate --> " + ex.Message;
 
-				node2 = ex.Detail.SelectSingleNode("./errorNumber");
+				node2 = ex.Detail == null ? null : ex.Detail.SelectSingleNode("./errorNumber");
 				if(node2 != null)
 					strExNum = node2.InnerText;
 				return false;
