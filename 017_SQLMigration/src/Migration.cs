@@ -411,10 +411,9 @@ namespace SQLMigration
                 }
 
                 /// <summary>
-                /// The order matters: tables are cleaned before the transaction starts, so with
-                /// ODBC the DELETEs run outside the transaction and stay applied even when later
-                /// steps roll back. Disconnect runs in every case, and bSuccess decides commit or
-                /// rollback.
+                /// The order matters: the transaction starts before the tables are cleaned, so with
+                /// ODBC the DELETEs run inside the transaction and are rolled back with the later
+                /// steps. Disconnect runs in every case, and bSuccess decides commit or rollback.
                 /// </summary>
                 public void     PerformMigration()
                 {
@@ -430,9 +429,9 @@ namespace SQLMigration
                                 LoadConfiguration();
                                 EstablishConnections();
 
-                                CleanTables(DestinationObject);
-
                                 DestinationObject.Transact();
+
+                                CleanTables(DestinationObject);
 
                                 PreMigration();
 
@@ -474,11 +473,14 @@ namespace SQLMigration
 
                 /// <summary>
                 /// The source is closed first, then the destination transaction is ended, then the
-                /// destination is closed. Each step swallows its own exception, so one failing step
-                /// does not skip the rest. A failed commit therefore goes unreported.
+                /// destination is closed. Each step catches its own exception, so one failing step
+                /// does not skip the rest. After a successful migration, a failed commit or close of
+                /// the destination is thrown at the end.
                 /// </summary>
                 protected void  Disconnect(bool bSuccess)
                 {
+                        System.Exception        DestinationException    = null;
+
                         mCallbackInfo.mCurrentTask              = CallbackInfo.Task.DISCONNECTING;
                         mCallbackInfo.mCurrentObject            = string.Empty;
                         mCallbackInfo.mCompletedOperations      = 0;
@@ -502,24 +504,28 @@ namespace SQLMigration
                                 // transaction that is still open.
                                 DestinationObject.EndTransact(bSuccess);
                         }
-                        catch(System.Exception /*exc*/)
+                        catch(System.Exception exc)
                         {
-                                //      swallow exception
+                                DestinationException    = exc;
                         }
 
                         try
                         {
                                 DestinationObject.Disconnect();
                         }
-                        catch(System.Exception /*exc*/)
+                        catch(System.Exception exc)
                         {
-                                //      swallow exception
+                                if (DestinationException == null)
+                                        DestinationException    = exc;
                         }
 
                         mCallbackInfo.mCompletedOperations      = 1;
                         mCallbackInfo.mTotalOperations          = 1;
 
                         Callback();
+
+                        if (bSuccess && DestinationException != null)
+                                throw DestinationException;
                 }
 
                 protected void  PreMigration()

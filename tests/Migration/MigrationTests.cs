@@ -90,6 +90,11 @@ namespace BeldeLor.Tests.Migration
             Assert.Contains("<Study>", File.ReadAllText(file));
             Assert.Equal(new[] { "5|Ann Lee" }, Rows(destination, "SELECT * FROM [Patient]"));
             Assert.Equal(new[] { "11|5|1.5", "12|5|" }, Rows(destination, "SELECT * FROM [Study] ORDER BY [StudyID]"));
+
+            // A file that cannot be written fails the migration.
+            string unwritable = Path.Combine(folder, "missing", "migration.xml");
+            Assert.ThrowsAny<IOException>(() => new SQLMigration.Migration(
+                Configuration(tables, Odbc(source, ""), $"<XMLFile FileName='{unwritable}'/>"), null).PerformMigration());
         }
 
         [Fact]
@@ -111,7 +116,7 @@ namespace BeldeLor.Tests.Migration
         }
 
         [Fact]
-        public void AFailingPostMigrationScriptRollsBackTheMigratedRowsButNotTheCleaning()
+        public void AFailingPostMigrationScriptRollsBackTheCleaningAndTheMigratedRows()
         {
             string source = Database("source.db");
             string destination = Database("destination.db");
@@ -125,8 +130,8 @@ namespace BeldeLor.Tests.Migration
                 "<Tables><Table Name='Patient'/><Table Name='Setting'/></Tables>",
                 Odbc(source, ""), Odbc(destination, $"PreMigrationScript='{pre}' PostMigrationScript='{post}'")), null).PerformMigration());
 
-            Assert.Empty(Rows(destination, "SELECT * FROM [Patient]"));
-            Assert.Empty(Rows(destination, "SELECT * FROM [Setting]"));
+            Assert.Equal(new[] { "1|old patient" }, Rows(destination, "SELECT * FROM [Patient]"));
+            Assert.Equal(new[] { "Old|x" }, Rows(destination, "SELECT * FROM [Setting]"));
             Assert.Empty(Rows(destination, "SELECT * FROM [MigrationLog]"));
         }
 
