@@ -62,8 +62,8 @@ namespace BeldeLor.VisualizationServices.Remoting.WindowsServices
 				strCurPath += "\\RemotingConfig.config";
 
 				// With ensureSecurity false, channels from this file are registered without
-				// authentication or encryption. A failure here is only logged, so the service
-				// still reports running.
+				// authentication or encryption. A failure here is logged and rethrown, so the
+				// service does not report running.
 				RemotingConfiguration.Configure(strCurPath, false);
 
 				string serviceStatus =  "Started Visualization Services Remoting Service";
@@ -73,6 +73,7 @@ namespace BeldeLor.VisualizationServices.Remoting.WindowsServices
 			{
 				string errMsg = "OnStart --> " + ex.Message;
 				WriteEventLog(errMsg, EventLogEntryType.Error);
+				throw;
 			}
 		}
 

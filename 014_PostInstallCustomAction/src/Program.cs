@@ -20,14 +20,11 @@ namespace PostInstallCustomAction
             
             String sqlUserAccess = "CREATE TABLE XMPPAccess ([UserGUID] Text, [AccessType] Text)";
 
-            // The remaining tables are created only when XMPPRoster was newly created; if it
-            // already exists the CREATE fails, which presumably means an earlier run made all
-            // three, so they are skipped.
-            if (ExecuteNonQuery(sql, ConnectionString))
-            {
-                ExecuteNonQuery(sqlUserPatientAccess, ConnectionString);
-                ExecuteNonQuery(sqlUserAccess, ConnectionString);
-            }
+            // Each table is created on its own; one that already exists fails its CREATE, and the
+            // others are still made, so a rerun completes what an earlier run left undone.
+            ExecuteNonQuery(sql, ConnectionString);
+            ExecuteNonQuery(sqlUserPatientAccess, ConnectionString);
+            ExecuteNonQuery(sqlUserAccess, ConnectionString);
 
             // Runs regardless of the table step; a second run fails here because the column
             // exists, and that failure is swallowed.
