@@ -77,8 +77,8 @@ namespace belriNix
 		}
 		
 		/// <summary>
-		/// Runs on the account thread. Any parse failure lands in the outer catch, which only logs
-		/// and leaves the activate button disabled.
+		/// Runs on the account thread. Any parse failure lands in the outer catch, which shows and
+		/// logs it and enables the activate button again.
 		/// </summary>
 		private static void IssueRequest()
 		{
@@ -88,8 +88,8 @@ namespace belriNix
 			{
 				Form.SetAccountActivateButtonState(false);
 				
-				// Username and password go into the query string unescaped, so characters like '&'
-				// or '#' change the request.
+				// Username and password are escaped for the query string, so characters like '&'
+				// or '#' reach the server as typed.
 				string urlFormat = Url + "?username={0}&password={1}&isFentaTec=true";
 				if (ActivateExistingAccount == false)
 				{
@@ -98,10 +98,10 @@ namespace belriNix
 					urlFormat += "&create=true";
 				}
 					
-				string request = String.Format(urlFormat, Username, Password);
+				string request = String.Format(urlFormat, Uri.EscapeDataString(Username), Uri.EscapeDataString(Password));
 
 				// The log line masks the password; the request itself still carries it.
-				Log.Debug("Issuing request: " + String.Format(urlFormat, Username, "********"));
+				Log.Debug("Issuing request: " + String.Format(urlFormat, Uri.EscapeDataString(Username), "********"));
 				Form.AppendAccountConsoleText("Sending request...");
 				
 				HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(new Uri(request));
@@ -137,7 +137,7 @@ namespace belriNix
 				responseDoc.InnerXml = response.Trim();
 
 				XmlNode responseNode = responseDoc.SelectSingleNode("response");
-				// A missing response element or state attribute throws here and is only logged.
+				// A missing response element or state attribute throws here and is shown by the outer catch.
 				string state = responseNode.Attributes["state"].Value;
 				// Any state other than "error" or "success" shows nothing and just re-enables the
 				// button.
@@ -175,6 +175,8 @@ namespace belriNix
 			}
 			catch (Exception ex)
 			{
+				Form.AppendAccountConsoleText("Unable to activate account. Error: " + ex.Message);
+				Form.SetAccountActivateButtonState(true);
 				Log.Exception(ex);
 			}
 		}

@@ -83,8 +83,8 @@ namespace belriNix
 		}
 
         /// <summary>
-        /// Read once per process. If the read throws, the fetched flag is already set and every
-        /// later call returns an empty string.
+        /// Read once per process; a missing key or value gives the default DSN. If the read throws,
+        /// the fetched flag is already set and every later call returns an empty string.
         /// </summary>
         public static string GetConnectionString()
         {
@@ -96,7 +96,7 @@ namespace belriNix
 
                     RegistryKey registryKey = Registry.LocalMachine;
                     registryKey = registryKey.OpenSubKey("SOFTWARE\\fentaTec Medical\\fentaTec\\Settings");
-                    Object key = registryKey.GetValue("Secondary Database Connection String");
+                    Object key = registryKey != null ? registryKey.GetValue("Secondary Database Connection String") : null;
 
                     if (key != null)
                     {

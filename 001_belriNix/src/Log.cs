@@ -37,9 +37,9 @@ namespace belriNix
 
         private static void Write(string message, params object[] p)
         {
-            // The message is a format string, so literal braces in logged text such as XML or IDs
-            // will make string.Format throw.
-            string line = "(GUI) " + string.Format(message, p);
+            // The message is a format string only when arguments are given, so literal braces in
+            // logged text such as XML or IDs are written as they are.
+            string line = "(GUI) " + (p.Length == 0 ? message : string.Format(message, p));
             FentaTecCommonWrapper.FentaTecLogManaged(line, 0x10);
         }
 

@@ -76,8 +76,9 @@ namespace belriNix
 						{
 							callbackReq.HandleResponse(messageNode.FirstChild);
 						}
-						catch (Exception)
+						catch (Exception e)
 						{
+							Log.Exception(e);
 						}
 						
 						foundRequest = true;

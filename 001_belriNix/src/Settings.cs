@@ -25,6 +25,7 @@ namespace belriNix
                 // The resulting exception makes the call fail.
                 lm = lm.OpenSubKey(subKey, true);
                 lm.SetValue(name, value);
+                lm.Close();
                 return true;
             }
             catch (Exception) { return false; }
@@ -38,6 +39,7 @@ namespace belriNix
                 lm = lm.OpenSubKey(subKey);
                 // A missing key or a value of another type throws, so the default is returned.
                 string value = (string)lm.GetValue(name, defaultValue);
+                lm.Close();
                 return value;
             }
             catch (Exception) { return defaultValue; }
@@ -50,6 +52,7 @@ namespace belriNix
                 RegistryKey lm = Registry.LocalMachine;
                 lm = lm.OpenSubKey(subKey, true);
                 lm.SetValue(name, value);
+                lm.Close();
                 return true;
             }
             catch (Exception) { return false; }
@@ -63,6 +66,7 @@ namespace belriNix
                 lm = lm.OpenSubKey(subKey);
                 // A value stored as a string fails the int cast and falls back to the default.
                 int value = (int)lm.GetValue(name, defaultValue);
+                lm.Close();
                 return value;
             }
             catch (Exception) { return defaultValue; }

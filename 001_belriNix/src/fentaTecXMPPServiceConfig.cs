@@ -65,8 +65,8 @@ namespace belriNix
         }
 
         /// <summary>
-        /// Returns false only when a port fails to parse; nothing is written in that case because
-        /// both ports are parsed before any setting is saved.
+        /// Returns false when a port fails to parse, and then nothing is written because both ports
+        /// are parsed before any setting is saved; or when a setting cannot be written.
         /// </summary>
         public static bool Save(belriNix.fentaTec_XMPP_GUI form)
         {
@@ -77,9 +77,8 @@ namespace belriNix
                 int remotePort = -1;
                 try
                 {
-                    // int.Parse accepts negative and out-of-range numbers such as 70000 and stores
-                    // them unchanged.
-                    localPort = int.Parse(form.LocalStreamhostPortTextbox.Text);
+                    // ushort.Parse refuses negative and out-of-range numbers such as 70000.
+                    localPort = ushort.Parse(form.LocalStreamhostPortTextbox.Text);
                 }
                 catch (Exception)
                 {
@@ -88,20 +87,20 @@ namespace belriNix
                 }
                 try
                 {
-                    remotePort = int.Parse(form.RemoteStreamhostPortTextbox.Text);
+                    remotePort = ushort.Parse(form.RemoteStreamhostPortTextbox.Text);
                 }
                 catch (Exception)
                 {
                     MessageBox.Show("Please enter a valid number for the remote streamhost port.");
                     return false;
                 }
-                Settings.SetDWORD("UseLocalStreamhost", form.UseLocalStreamhostCheckbox.Checked ? 1 : 0);
-                Settings.SetDWORD("UseRemoteStreamhost", form.UseRemoteStreamhostCheckbox.Checked ? 1 : 0);
-                Settings.SetDWORD("AutodetectLocalStreamhostAddress", form.AutodetectIPCheckbox.Checked ? 1 : 0);
-                Settings.SetString("LocalStreamhostAddress", form.LocalStreamhostAddressTextbox.Text);
-                Settings.SetDWORD("LocalStreamhostPort", localPort);
-                Settings.SetString("RemoteStreamhostAddress", form.RemoteStreamhostAddressTextbox.Text);
-                Settings.SetDWORD("RemoteStreamhostPort", remotePort);
+                bool saved = Settings.SetDWORD("UseLocalStreamhost", form.UseLocalStreamhostCheckbox.Checked ? 1 : 0);
+                saved &= Settings.SetDWORD("UseRemoteStreamhost", form.UseRemoteStreamhostCheckbox.Checked ? 1 : 0);
+                saved &= Settings.SetDWORD("AutodetectLocalStreamhostAddress", form.AutodetectIPCheckbox.Checked ? 1 : 0);
+                saved &= Settings.SetString("LocalStreamhostAddress", form.LocalStreamhostAddressTextbox.Text);
+                saved &= Settings.SetDWORD("LocalStreamhostPort", localPort);
+                saved &= Settings.SetString("RemoteStreamhostAddress", form.RemoteStreamhostAddressTextbox.Text);
+                saved &= Settings.SetDWORD("RemoteStreamhostPort", remotePort);
                 string level = "Error";
                 if (form.LogLevelWarningRadio.Checked)
                 {
@@ -115,13 +114,17 @@ namespace belriNix
                 {
                     level = "Trace";
                 }
-                Settings.SetString("LogLevel", level);
+                saved &= Settings.SetString("LogLevel", level);
+                if (!saved)
+                {
+                    MessageBox.Show("Unable to save the settings in the registry.");
+                    return false;
+                }
             }
             catch (Exception exception)
             {
-                // Errors while writing are logged but still return true, so callers cannot tell a
-                // partial save from a full one.
                 Log.Exception(exception);
+                return false;
             }
             return true;
         }

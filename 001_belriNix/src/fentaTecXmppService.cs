@@ -90,6 +90,9 @@ namespace belriNix
 			}
 			catch(Exception e)
             {
+                // Not registered, or no access to the service.
+                ShowServiceMessage("Unable to start " + serviceName + ".");
+                SetStatus();
             }
 		}
 		/// <summary>
@@ -128,6 +131,8 @@ namespace belriNix
 			}
 			catch(Exception e)
             {
+                ShowServiceMessage("Unable to stop " + serviceName + ".");
+                SetStatus();
             }
 		}
 		/// <summary>
@@ -181,8 +186,10 @@ namespace belriNix
 			
 			try
 			{	
-				ServiceController service = new ServiceController(serviceName);			
-				status = service.Status.ToString();
+				using (ServiceController service = new ServiceController(serviceName))
+				{
+					status = service.Status.ToString();
+				}
 			}
 			catch(Exception)
             {
@@ -219,14 +226,21 @@ namespace belriNix
 		
 			ServiceController service = new ServiceController(serviceName);
 			
-			// Start the service if it is not already running
-			if(service.Status != ServiceControllerStatus.Running)
+			try
 			{
-				StartService(show);
+				// Start the service if it is not already running
+				if(service.Status != ServiceControllerStatus.Running)
+				{
+					StartService(show);
+				}
+				else
+				{
+					RestartService(show);
+				}
 			}
-			else
+			catch(InvalidOperationException) // not registered
 			{
-				RestartService(show);
+				ShowServiceMessage("Unable to restart " + serviceName + ".");
 			}
 		}
 		
@@ -276,8 +290,8 @@ namespace belriNix
 		/// </summary>
 		private static void PollStatus()
 		{
-			// Never ends. The thread is a background thread, so it ends with the process.
-			while (true)
+			// Ends once the form is closed; the thread is a background thread, so it ends with the process anyway.
+			while (!form.IsDisposed)
 			{
 				SetStatus();
 				Thread.Sleep(1000);
@@ -322,11 +336,11 @@ namespace belriNix
 			processInfo.RedirectStandardOutput = true;
 			
 			Process registerProcess = Process.Start(processInfo);
-			// Output is read after WaitForExit, so enough output to fill the pipe buffer would
-			// block the child and hang this wait.
-			registerProcess.WaitForExit();
-			
+			// Output is read before WaitForExit, so output that fills the pipe buffer cannot
+			// block the child.
 			String output = registerProcess.StandardOutput.ReadToEnd();
+			
+			registerProcess.WaitForExit();
 			
 			registerProcess.Close();
 			

@@ -22,7 +22,7 @@ namespace System.ServiceProcess
 		Paused = 7
 	}
 
-	public class ServiceController
+	public class ServiceController : System.ComponentModel.Component
 	{
 		private const int SIGTERM = 15;
 

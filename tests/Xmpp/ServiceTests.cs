@@ -26,6 +26,11 @@ namespace BeldeLor.Tests.Xmpp
                 fentaTecXmppService.RegisterService(FentaTec.GetInstallDir() + "fentaTecXmppService.exe", false);
                 program.AnswerMessageBox("OK");
             }
+            // Not registered, a start or restart is refused with a message.
+            program.Click(window.ServiceStartButton);
+            Assert.Equal("Unable to start fentaTec FusionXMP service.", program.AnswerMessageBox("OK"));
+            program.Click(window.ServiceRestartButton);
+            Assert.Equal("Unable to restart fentaTec FusionXMP service.", program.AnswerMessageBox("OK"));
 
             string installerOutput = null;
             Thread answer = new Thread(() => installerOutput = program.AnswerMessageBox("OK"));
@@ -56,12 +61,14 @@ namespace BeldeLor.Tests.Xmpp
             program.StartService();
             string user = "user" + System.Guid.NewGuid().ToString("N").Substring(0, 8);
 
-            Assert.Equal("Account activation successful.", Activate(user, "secret1", false));
+            Assert.Equal("Account activation successful.", Activate(user, "se+cr#et&1", false));
             // The service takes the new account and is told to shut down.
             XmppWindow.WaitFor(() => fentaTecXmppService.IsRunning(), running => !running, "the service to shut down");
 
             Assert.Equal("The user name or password is incorrect.", Activate(user, "wrong", true));
-            Assert.Equal("Account activation successful.", Activate(user, "secret1", true));
+            // The password reaches the server whole, '+', '#' and '&' included.
+            Assert.Equal("The user name or password is incorrect.", Activate(user, "se+cr#et&2", true));
+            Assert.Equal("Account activation successful.", Activate(user, "se+cr#et&1", true));
         }
 
         /// <summary>Fills in the account tab, presses Activate and returns what the console then shows.</summary>

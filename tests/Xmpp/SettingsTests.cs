@@ -1,3 +1,6 @@
+using System;
+using System.IO;
+using System.Reflection;
 using belriNix;
 using Microsoft.Win32;
 using Xunit;
@@ -54,6 +57,67 @@ namespace BeldeLor.Tests.Xmpp
 
             Assert.Equal("Please enter a valid number for the local streamhost port.", program.AnswerMessageBox("OK"));
             Assert.Equal("kept.example", Settings.GetString("RemoteStreamhostAddress", null));
+        }
+
+        [Fact]
+        public void SettingsThatCannotBeWrittenAreNotReportedAsSaved()
+        {
+            fentaTec_XMPP_GUI window = program.Window;
+            Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\fentaTec Medical\fentaTec\XMPP");
+            try
+            {
+                program.Ui(() =>
+                {
+                    window.LocalStreamhostPortTextbox.Text = "8010";
+                    window.RemoteStreamhostPortTextbox.Text = "8020";
+                });
+
+                program.Click(window.SaveSettingsButton);
+
+                Assert.Equal("Unable to save the settings in the registry.", program.AnswerMessageBox("OK"));
+            }
+            finally
+            {
+                Registry.LocalMachine.CreateSubKey(@"SOFTWARE\fentaTec Medical\fentaTec\XMPP").Close();
+            }
+        }
+
+        [Fact]
+        public void WithoutTheInstallersSettingsKeyTheDefaultDataSourceIsUsed()
+        {
+            const string settingsKey = @"SOFTWARE\fentaTec Medical\fentaTec\Settings";
+            string installDir, connectionString;
+            using (RegistryKey settings = Registry.LocalMachine.OpenSubKey(settingsKey))
+            {
+                installDir = (string)settings.GetValue("Install Dir");
+                connectionString = (string)settings.GetValue("Secondary Database Connection String");
+            }
+            FieldInfo fetched = typeof(FentaTec).GetField("connectionStringFetched", BindingFlags.NonPublic | BindingFlags.Static);
+            Registry.LocalMachine.DeleteSubKeyTree(settingsKey);
+            try
+            {
+                fetched.SetValue(null, false);
+                Assert.Equal("DSN=DICOMServer;Trusted_Connection=Yes", FentaTec.GetConnectionString());
+            }
+            finally
+            {
+                using (RegistryKey settings = Registry.LocalMachine.CreateSubKey(settingsKey))
+                {
+                    settings.SetValue("Install Dir", installDir);
+                    settings.SetValue("Secondary Database Connection String", connectionString);
+                }
+                fetched.SetValue(null, false);
+            }
+            Assert.Equal(connectionString, FentaTec.GetConnectionString());
+        }
+
+        [Fact]
+        public void LoggedTextWithBracesIsWrittenAsItIs()
+        {
+            string text = "<Presence><Nick>{" + Guid.NewGuid().ToString("N") + "}</Nick></Presence>";
+            Log.Error(text);
+
+            Assert.Contains("(GUI) Error: " + text, File.ReadAllText(Environment.GetEnvironmentVariable("BELDELOR_XMPP_LOG") ?? "/tmp/fentaTecXmpp.log"));
         }
 
         [Fact]
