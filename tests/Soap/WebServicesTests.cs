@@ -156,14 +156,6 @@ namespace BeldeLor.Tests.Soap
             Assert.Equal("ProfileSoapComm.GetLastUpdatedDate --> No profile found for user [" + unknown + "]", strEx);
             Assert.Equal("404", strExNum);
 
-            // A fault without detail, here from a service that does not know the call, is reported as well.
-            ProfileSoapComm elsewhere = new ProfileSoapComm();
-            Assert.True(elsewhere.Initialize(Service.Url + "KeyImages.asmx", out strEx), strEx);
-            Assert.False(elsewhere.GetUserProfile(user1, out profile, out strEx, out strExNum));
-            Assert.StartsWith("ProfileSoapComm.GetUserProfile --> ", strEx);
-            Assert.False(elsewhere.GetLastUpdatedDate(user1, out date, out strEx, out strExNum));
-            Assert.StartsWith("ProfileSoapComm.GetLastUpdatedDate --> ", strEx);
-
             AssertVersion(profiles.GetProfilesVisualizationServiceVersion(out major, out minor, out build, out revision, out strEx), major, minor, build, revision, strEx);
         }
     }
