@@ -293,7 +293,14 @@ namespace belriNix
 			// Ends once the form is closed; the thread is a background thread, so it ends with the process anyway.
 			while (!form.IsDisposed)
 			{
-				SetStatus();
+				try
+				{
+					SetStatus();
+				}
+				catch (InvalidOperationException)
+				{
+					// The form was closed between the check and the update.
+				}
 				Thread.Sleep(1000);
 			}
 		}
