@@ -6,7 +6,7 @@
 set -e
 root="$(cd "$(dirname "$0")/.." && pwd)"
 export ODBCINI="$root/stubs/dicomserver/odbc.ini" MONO_IOMAP=all
-[ -f "$root/build/belriNix/belriNix.exe" ] || dotnet build "$root/001_belriNix/belriNix.csproj" -nologo -v:q > /dev/null
+[ -f "$root/build/belriNix/belriNix.exe" ] || dotnet build "$root/belriNix/belriNix.csproj" -nologo -v:q > /dev/null
 "$root/stubs/xmpp/start.sh"
 cd "$root/build/belriNix"
 if [ -n "$DISPLAY" ]; then
