@@ -10,7 +10,7 @@ stubs/SqlServer/start.sh
 # The web services (with the authentication server stand-in).
 WebServices/start.sh
 # The auditor service.
-005_BeldeLor/start.sh
+efAuditorService/start.sh
 # The XMPP program's hosts: the DICOMServer DSN, 014's tables, the registry values, the account server.
 export ODBCINI="$PWD/stubs/dicomserver/odbc.ini" LD_LIBRARY_PATH="$PWD/build/native"
 stubs/xmpp/start.sh

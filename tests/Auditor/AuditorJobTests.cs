@@ -6,7 +6,7 @@ using Xunit;
 namespace BeldeLor.Tests.Auditor
 {
     /// <summary>
-    /// Job 8: audit messages written through AuditorClient to the service that 005_BeldeLor/start.sh
+    /// Job 8: audit messages written through AuditorClient to the service that efAuditorService/start.sh
     /// runs.
     /// </summary>
     public class AuditorJobTests

@@ -9,7 +9,7 @@ using BeldeLor.Visualization.fentaTecWorkstation.AuditorRemoteClient;
 namespace BeldeLor.Tests.Auditor
 {
     /// <summary>
-    /// The auditor service as 005_BeldeLor/start.sh runs it from build/efAuditorService/: its URI and
+    /// The auditor service as efAuditorService/start.sh runs it from build/efAuditorService/: its URI and
     /// log settings from its shipped efAuditorService.exe.config, and the day's log files.
     /// </summary>
     public static class AuditorService
