@@ -9,7 +9,7 @@ PORT=14330
 PIDFILE=/tmp/SqlServerStandIn.pid
 LOG=/tmp/SqlServerStandIn.log
 EXE="$ROOT/build/SqlServerStandIn/SqlServerStandIn.exe"
-SCHEMA="$ROOT/010_BeldeLorVisualizationServicesDAL/sql/VisualizationServices.sql"
+SCHEMA="$ROOT/BeldeLor.VisualizationServices.DAL/sql/VisualizationServices.sql"
 
 listening() { (exec 3<>/dev/tcp/127.0.0.1/$PORT) 2>/dev/null; }
 
