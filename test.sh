@@ -6,7 +6,7 @@ export MONO_IOMAP=all
 dotnet build BeldeLor.sln -nologo -v:q
 # The remoting service (and the SQL Server stand-in it needs), run from the binaries just built.
 stubs/SqlServer/start.sh
-013_BeldeLorVisualizationServicesRem/start.sh restart
+BeldeLor.VisualizationServices.Remoting.WindowsServices/start.sh restart
 # The web services (with the authentication server stand-in).
 WebServices/start.sh
 # The auditor service.

@@ -23,7 +23,7 @@ if [ "$1" = stop ] || [ "$1" = restart ]; then
   [ "$1" = stop ] && exit 0
 fi
 
-[ -f $DIR/$EXE ] || dotnet build 013_BeldeLorVisualizationServicesRem/BeldeLor.VisualizationServices.Remoting.WindowsServices.csproj -nologo -v:q
+[ -f $DIR/$EXE ] || dotnet build BeldeLor.VisualizationServices.Remoting.WindowsServices/BeldeLor.VisualizationServices.Remoting.WindowsServices.csproj -nologo -v:q
 stubs/SqlServer/start.sh
 if ! running; then
   rm -f $LOCK
