@@ -9,7 +9,7 @@ set -e
 root="$(cd "$(dirname "$0")/../.." && pwd)"
 export ODBCINI="$root/stubs/dicomserver/odbc.ini" MONO_IOMAP=all
 
-for project in 014_PostInstallCustomAction/PostInstallCustomAction stubs/XmppService/fentaTecXmppService stubs/AccountServer/AccountServer; do
+for project in PostInstallCustomAction/PostInstallCustomAction stubs/XmppService/fentaTecXmppService stubs/AccountServer/AccountServer; do
   name=$(basename $project)
   [ -f "$root/build/$name/$name.exe" ] || dotnet build "$root/$project.csproj" -nologo -v:q > /dev/null
 done
