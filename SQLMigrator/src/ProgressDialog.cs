@@ -60,12 +60,12 @@ namespace SQLMigrator
       {
         IntParameterDelegate dlgt = new IntParameterDelegate(SetStep);
         object[] args = new object[1];
-        args[0] = (int)nStep;
+        args[0] = nStep;
         this.BeginInvoke(dlgt, args);
         return;
       }
 
-      ProgressBar.Value = (int)nStep;
+      ProgressBar.Value = nStep;
     }
     public delegate void StringParameterDelegate(string value);
     public void SetText(string Text)
@@ -74,7 +74,7 @@ namespace SQLMigrator
       {
         StringParameterDelegate dlgt = new StringParameterDelegate(SetText);
         object[] args = new object[1];
-        args[0] = (string)Text;
+        args[0] = Text;
         this.BeginInvoke(dlgt, args);
         return;
       }
@@ -88,7 +88,7 @@ namespace SQLMigrator
       {
         IntParameterDelegate dlgt = new IntParameterDelegate(SetProgressSteps);
         object[] args = new object[1];
-        args[0] = (int)nSteps;
+        args[0] = nSteps;
         this.BeginInvoke(dlgt, args);
         return;
       }
@@ -192,7 +192,7 @@ namespace SQLMigrator
       // The named mutex allows one instance only. When createdNew is false another instance holds
       // it, so this one exits without releasing it.
       Mutex mutex = new Mutex(true, "fentaTecSQLMigrator", out createdNew);
-      if (createdNew == false || createdNew != true)
+      if (createdNew == false)
       {
         mutex.Close();
         Application.Exit();
