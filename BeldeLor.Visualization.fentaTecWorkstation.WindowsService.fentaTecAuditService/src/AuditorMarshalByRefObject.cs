@@ -44,9 +44,7 @@ namespace BeldeLor.Visualization.fentaTecWorkstation.WindowsService.fentaTecAudi
 					try
 					{
 						ProcessStartInfo processInfo = new ProcessStartInfo("compact.exe");
-						char ch = '\"';
-						string s = ch.ToString();
-						processInfo.Arguments = "/C " + s + mLogFilename + s;
+						processInfo.Arguments = "/C \"" + mLogFilename + "\"";
 
 						using (Process compactProcess = Process.Start(processInfo))
 						{
@@ -287,16 +285,16 @@ namespace BeldeLor.Visualization.fentaTecWorkstation.WindowsService.fentaTecAudi
 						{
 							if(AuditorCommonLib.Is_NT_2K_XP())
 							{
-								SecurityDescriptor lsdw = SecurityDescriptor.GetFileSecurity(strLoggingFilePathName, SECURITY_INFORMATION.DACL_SECURITY_INFORMATION);
-								Dacl blah = lsdw.Dacl;
-								blah.SetEmpty();
-								blah.AddAce(new AceAccessAllowed(Sids.Admins, (AccessType)AccessTypeFlags.GENERIC_ALL));
-								blah.AddAce(new AceAccessAllowed(Sids.Users, (AccessType)AccessTypeFlags.GENERIC_READ));
-								blah.AddAce(new AceAccessAllowed(AuditorCommonLib.GetCurrentProcessUser(), (AccessType)AccessTypeFlags.GENERIC_ALL));
+								SecurityDescriptor securityDescriptor = SecurityDescriptor.GetFileSecurity(strLoggingFilePathName, SECURITY_INFORMATION.DACL_SECURITY_INFORMATION);
+								Dacl dacl = securityDescriptor.Dacl;
+								dacl.SetEmpty();
+								dacl.AddAce(new AceAccessAllowed(Sids.Admins, (AccessType)AccessTypeFlags.GENERIC_ALL));
+								dacl.AddAce(new AceAccessAllowed(Sids.Users, (AccessType)AccessTypeFlags.GENERIC_READ));
+								dacl.AddAce(new AceAccessAllowed(AuditorCommonLib.GetCurrentProcessUser(), (AccessType)AccessTypeFlags.GENERIC_ALL));
 								
-								lsdw.SetDacl(blah);
-								lsdw.SetFileSecurity(strLoggingFilePathName, SECURITY_INFORMATION.DACL_SECURITY_INFORMATION);
-								lsdw = null;
+								securityDescriptor.SetDacl(dacl);
+								securityDescriptor.SetFileSecurity(strLoggingFilePathName, SECURITY_INFORMATION.DACL_SECURITY_INFORMATION);
+								securityDescriptor = null;
 							}
 						}
 						catch (Exception x)
@@ -494,10 +492,10 @@ namespace BeldeLor.Visualization.fentaTecWorkstation.WindowsService.fentaTecAudi
 						if(File.Exists(strLoggingFilePathName))
 						{
 							//does not matter if someone uses the file, its only for a quick-and-dirty check
-							FileStream fsLoggingFile3 = new FileStream(strLoggingFilePathName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-							bLogFileNotFull = (fsLoggingFile3.Length < mAppSettings.mnFileSize);
-							fsLoggingFile3.Close();
-							fsLoggingFile3 = null;
+							FileStream fsLoggingFile = new FileStream(strLoggingFilePathName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+							bLogFileNotFull = (fsLoggingFile.Length < mAppSettings.mnFileSize);
+							fsLoggingFile.Close();
+							fsLoggingFile = null;
 							
 							if(!bLogFileNotFull)
 							{
@@ -548,8 +546,7 @@ namespace BeldeLor.Visualization.fentaTecWorkstation.WindowsService.fentaTecAudi
 					}
 					else
 					{
-						Exception e = new Exception("Can't Create a compact thread");
-						throw e;
+						throw new Exception("Can't Create a compact thread");
 					}
 				}
 
