@@ -30,12 +30,12 @@ internal partial class Module1
 	/// positions are still compared. Returns true when the positions at offset 4 differ.
 	/// </summary>
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool AreTreeIteratorsEqual(std.TreeContainerBase.TreeIterator* self, std.TreeContainerBase.TreeIterator* _Right)
+	internal static unsafe bool AreTreeIteratorsDifferent(std.TreeContainerBase.TreeIterator* self, std.TreeContainerBase.TreeIterator* _Right)
 	{
 		unsafe
 		{
-			uint num = (uint)(*(int*)self);
-			if (num == 0U || (int)num != *(int*)_Right)
+			uint container = (uint)(*(int*)self);
+			if (container == 0U || (int)container != *(int*)_Right)
 			{
 				_invalid_parameter_noinfo();
 			}
@@ -479,13 +479,13 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// Same container check and result as AreTreeIteratorsEqual: true when the positions differ.
+	/// Same container check and result as AreTreeIteratorsDifferent: true when the positions differ.
 	/// </summary>
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool AreSequenceIteratorsEqual(std.SequenceContainerBase.SequenceIterator* self, std.SequenceContainerBase.SequenceIterator* _Right)
+	internal static unsafe bool AreSequenceIteratorsDifferent(std.SequenceContainerBase.SequenceIterator* self, std.SequenceContainerBase.SequenceIterator* _Right)
 	{
-		uint num = ((uint)(*(int*)self));
-		if (num == 0U || (int)num != *(int*)_Right)
+		uint container = ((uint)(*(int*)self));
+		if (container == 0U || (int)container != *(int*)_Right)
 		{
 			_invalid_parameter_noinfo();
 		}
@@ -493,15 +493,15 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// Same container check and result as AreTreeIteratorsEqual: true when the positions differ.
+	/// Same container check and result as AreTreeIteratorsDifferent: true when the positions differ.
 	/// </summary>
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool AreListIteratorsEqual(std.ListContainerBase.ListIterator* self, std.ListContainerBase.ListIterator* _Right)
+	internal static unsafe bool AreListIteratorsDifferent(std.ListContainerBase.ListIterator* self, std.ListContainerBase.ListIterator* _Right)
 	{
 		unsafe
 		{
-			uint num = ((uint)(*(int*)self));
-			if (num == 0U || (int)num != *(int*)_Right)
+			uint container = ((uint)(*(int*)self));
+			if (container == 0U || (int)container != *(int*)_Right)
 			{
 				_invalid_parameter_noinfo();
 			}
@@ -559,13 +559,13 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// Same container check and result as AreTreeIteratorsEqual: true when the positions differ.
+	/// Same container check and result as AreTreeIteratorsDifferent: true when the positions differ.
 	/// </summary>
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool AreSetIteratorsEqual(std.SetContainerBase.SetIterator* self, std.SetContainerBase.SetIterator* _Right)
+	internal static unsafe bool AreSetIteratorsDifferent(std.SetContainerBase.SetIterator* self, std.SetContainerBase.SetIterator* _Right)
 	{
-		uint num = ((uint)(*(int*)self));
-		if (num == 0U || (int)num != *(int*)_Right)
+		uint container = ((uint)(*(int*)self));
+		if (container == 0U || (int)container != *(int*)_Right)
 		{
 			_invalid_parameter_noinfo();
 		}
@@ -627,13 +627,13 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// Same container check and result as AreTreeIteratorsEqual: true when the positions differ.
+	/// Same container check and result as AreTreeIteratorsDifferent: true when the positions differ.
 	/// </summary>
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool AreMapIteratorsEqual(std.MapContainerBase.MapIterator* self, std.MapContainerBase.MapIterator* _Right)
+	internal static unsafe bool AreMapIteratorsDifferent(std.MapContainerBase.MapIterator* self, std.MapContainerBase.MapIterator* _Right)
 	{
-		uint num = ((uint)(*(int*)self));
-		if (num == 0U || (int)num != *(int*)_Right)
+		uint container = ((uint)(*(int*)self));
+		if (container == 0U || (int)container != *(int*)_Right)
 		{
 			_invalid_parameter_noinfo();
 		}
@@ -701,13 +701,13 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// Same container check and result as AreTreeIteratorsEqual: true when the positions differ.
+	/// Same container check and result as AreTreeIteratorsDifferent: true when the positions differ.
 	/// </summary>
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool AreQueueIteratorsEqual(std.QueueContainerBase.QueueIterator* self, std.QueueContainerBase.QueueIterator* _Right)
+	internal static unsafe bool AreQueueIteratorsDifferent(std.QueueContainerBase.QueueIterator* self, std.QueueContainerBase.QueueIterator* _Right)
 	{
-		uint num = ((uint)(*(int*)self));
-		if (num == 0U || (int)num != *(int*)_Right)
+		uint container = ((uint)(*(int*)self));
+		if (container == 0U || (int)container != *(int*)_Right)
 		{
 			_invalid_parameter_noinfo();
 		}
@@ -715,13 +715,13 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// Same container check and result as AreTreeIteratorsEqual: true when the positions differ.
+	/// Same container check and result as AreTreeIteratorsDifferent: true when the positions differ.
 	/// </summary>
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool AreDequeIteratorsEqual(std.StdIterator.DequeIterator* self, std.StdIterator.DequeIterator* _Right)
+	internal static unsafe bool AreDequeIteratorsDifferent(std.StdIterator.DequeIterator* self, std.StdIterator.DequeIterator* _Right)
 	{
-		uint num = ((uint)(*(int*)self));
-		if (num == 0U || (int)num != *(int*)_Right)
+		uint container = ((uint)(*(int*)self));
+		if (container == 0U || (int)container != *(int*)_Right)
 		{
 			_invalid_parameter_noinfo();
 		}
@@ -795,13 +795,13 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// Same container check and result as AreTreeIteratorsEqual: true when the positions differ.
+	/// Same container check and result as AreTreeIteratorsDifferent: true when the positions differ.
 	/// </summary>
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool AreVectorIteratorsEqual(std.VectorBuffer.VectorConstIterator* self, std.VectorBuffer.VectorConstIterator* _Right)
+	internal static unsafe bool AreVectorIteratorsDifferent(std.VectorBuffer.VectorConstIterator* self, std.VectorBuffer.VectorConstIterator* _Right)
 	{
-		uint num = ((uint)(*(int*)self));
-		if (num == 0U || (int)num != *(int*)_Right)
+		uint container = ((uint)(*(int*)self));
+		if (container == 0U || (int)container != *(int*)_Right)
 		{
 			_invalid_parameter_noinfo();
 		}
@@ -949,13 +949,13 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// Same container check and result as AreTreeIteratorsEqual: true when the positions differ.
+	/// Same container check and result as AreTreeIteratorsDifferent: true when the positions differ.
 	/// </summary>
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool AreLinkedIteratorsEqual(std.LinkedContainer.LinkedIterator* self, std.LinkedContainer.LinkedIterator* _Right)
+	internal static unsafe bool AreLinkedIteratorsDifferent(std.LinkedContainer.LinkedIterator* self, std.LinkedContainer.LinkedIterator* _Right)
 	{
-		uint num = ((uint)(*(int*)self));
-		if (num == 0U || (int)num != *(int*)_Right)
+		uint container = ((uint)(*(int*)self));
+		if (container == 0U || (int)container != *(int*)_Right)
 		{
 			_invalid_parameter_noinfo();
 		}
