@@ -158,29 +158,29 @@ internal partial class Module1
 		unsafe
 		{
 			byte* ptr;
-			uint num2 = ((uint)(*(int*)((int)source + 4)));
-			*(int*)((int)self + 4) = ((int)num2);
-			ValidateAllocationSize(num2);
+			uint size = ((uint)(*(int*)((int)source + 4)));
+			*(int*)((int)self + 4) = ((int)size);
+			ValidateAllocationSize(size);
 			// A zero size leaves the data pointer null. memcpy_s is then called with zero counts
 			// and copies nothing.
-			if (num2 == 0U)
+			if (size == 0U)
 			{
 				ptr = null;
 			}
 			else
 			{
-				ptr = ((byte*)malloc(num2));
+				ptr = ((byte*)malloc(size));
 				// Retries until malloc succeeds, so the new handler must either free memory or
 				// throw, or this loop never ends.
 				while (ptr == null)
 				{
 					CallNewHandler();
-					ptr = ((byte*)malloc(num2));
+					ptr = ((byte*)malloc(size));
 				}
 			}
 			*(int*)((int)self + 8) = ((int)ptr);
-			uint num = ((uint)(*(int*)((int)self + 4)));
-			memcpy_s((void*)ptr, num, (void*)(*(int*)((int)source + 8)), num);
+			uint count = ((uint)(*(int*)((int)self + 4)));
+			memcpy_s((void*)ptr, count, (void*)(*(int*)((int)source + 8)), count);
 			return self;
 		}
 	}
@@ -330,16 +330,16 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe gloox.JabberId* GetClientJid(gloox.ClientBase* self)
 	{
-		gloox.JabberId* left;
+		gloox.JabberId* jid;
 		if (!IsStringEmpty((std.StdString*)((int)self + 240)))
 		{
-			left = (gloox.JabberId*)((int)self + 184);
+			jid = (gloox.JabberId*)((int)self + 184);
 		}
 		else
 		{
-			left = (gloox.JabberId*)((int)self + 16);
+			jid = (gloox.JabberId*)((int)self + 16);
 		}
-		return left;
+		return jid;
 	}
 
 	/// <summary>
@@ -382,28 +382,28 @@ internal partial class Module1
 	{
 		if (xmppServer == null)
 		{
-			fentaTecXMPPServer* ptr1 = (fentaTecXMPPServer*)@new(148U);
-			bool flag = false;
+			fentaTecXMPPServer* block = (fentaTecXMPPServer*)@new(148U);
+			bool constructed = false;
 			fentaTecXMPPServer* ptr;
 			try
 			{
-				if (ptr1 != null)
+				if (block != null)
 				{
-					ptr = ConstructXmppServer(ptr1, _stop);
+					ptr = ConstructXmppServer(block, _stop);
 				}
 				else
 				{
 					ptr = null;
 				}
-				flag = true;
+				constructed = true;
 			}
 			finally
 			{
 				// Only reached when the constructor throws. The raw 148-byte block is freed and
 				// the exception propagates, leaving xmppServer null so a later call tries again.
-				if (!flag)
+				if (!constructed)
 				{
-					delete((void*)ptr1);
+					delete((void*)block);
 				}
 			}
 			xmppServer = ptr;
@@ -581,28 +581,28 @@ internal partial class Module1
 	/// Unlike EnsureXmppServer, there is no null check here: every call builds a new queue and
 	/// overwrites the stored pointer.
 	/// </summary>
-	internal static unsafe void EnsureNamedPipeSendQueue()
+	internal static unsafe void CreateNamedPipeSendQueue()
 	{
-		NamedPipeSendQueue* ptr1 = (NamedPipeSendQueue*)@new(36U);
-		bool flag = false;
+		NamedPipeSendQueue* block = (NamedPipeSendQueue*)@new(36U);
+		bool constructed = false;
 		NamedPipeSendQueue* ptr;
 		try
 		{
-			if (ptr1 != null)
+			if (block != null)
 			{
-				ptr = ConstructNamedPipeSendQueue(ptr1);
+				ptr = ConstructNamedPipeSendQueue(block);
 			}
 			else
 			{
 				ptr = null;
 			}
-			flag = true;
+			constructed = true;
 		}
 		finally
 		{
-			if (!flag)
+			if (!constructed)
 			{
-				delete((void*)ptr1);
+				delete((void*)block);
 			}
 		}
 		namedPipeSendQueue = ptr;
@@ -770,18 +770,18 @@ internal partial class Module1
 	internal static unsafe void AssignPointerHolder(std.EmptyRangeOne* self, std.StdString* _Ptr, std.StdString* _Val)
 	{
 		void* place = (void*)_Ptr;
-		bool flag = false;
+		bool constructed = false;
 		try
 		{
 			if (_Ptr != null)
 			{
 				CopyString(_Ptr, _Val);
 			}
-			flag = true;
+			constructed = true;
 		}
 		finally
 		{
-			if (!flag)
+			if (!constructed)
 			{
 				delete((void*)_Ptr, place);
 			}
@@ -914,17 +914,16 @@ internal partial class Module1
 	internal static unsafe RSAPublicKey* InitRsaPublicKeyEvent(RSAPublicKey* self, CryptoPP.RSAFunction* key)
 	{
 		*(int*)self = ((int)key);
-		int num1;
+		int initialState;
 		if ((nint)key == 0)
 		{
-			num1 = 0;
+			initialState = 0;
 		}
 		else
 		{
-			num1 = 1;
+			initialState = 1;
 		}
-		int num = num1;
-		*(int*)((int)self + 4) = (int)CreateEventA(0, 1, num, 0);
+		*(int*)((int)self + 4) = (int)CreateEventA(0, 1, initialState, 0);
 		return self;
 	}
 
@@ -1010,9 +1009,9 @@ internal partial class Module1
 	{
 		SimpleThread* lpCriticalSection = (SimpleThread*)((int)self + 20);
 		EnterCriticalSection((_RTL_CRITICAL_SECTION*)lpCriticalSection);
-		bool flag = *(int*)((int)self + 16) == 1;
+		bool running = *(int*)((int)self + 16) == 1;
 		LeaveCriticalSection((_RTL_CRITICAL_SECTION*)lpCriticalSection);
-		return flag;
+		return running;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -1020,9 +1019,9 @@ internal partial class Module1
 	{
 		SimpleThread* lpCriticalSection = (SimpleThread*)((int)self + 20);
 		EnterCriticalSection((_RTL_CRITICAL_SECTION*)lpCriticalSection);
-		bool flag = *(int*)((int)self + 16) == 3;
+		bool stopped = *(int*)((int)self + 16) == 3;
 		LeaveCriticalSection((_RTL_CRITICAL_SECTION*)lpCriticalSection);
-		return flag;
+		return stopped;
 	}
 
 	internal static unsafe TagBuilder* InitTagBuilder(TagBuilder* self, gloox.Tag* tag)
@@ -1065,10 +1064,10 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe void CloseRegistryKey(ATL.CRegKey* self)
 	{
-		uint num = (uint)(*(int*)self);
-		if (num != 0U)
+		uint hKey = (uint)(*(int*)self);
+		if (hKey != 0U)
 		{
-			RegCloseKey(num);
+			RegCloseKey(hKey);
 			*(int*)self = 0;
 		}
 	}
@@ -1266,15 +1265,15 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static unsafe bool AreStringsDifferent(ATL.CStringHandle* str1, sbyte* psz2)
 	{
-		int num;
+		int different;
 		if (CompareCString(str1, psz2) == 0)
 		{
-			num = 0;
+			different = 0;
 		}
 		else
 		{
-			num = 1;
+			different = 1;
 		}
-		return ((byte)num) != 0;
+		return ((byte)different) != 0;
 	}
 }
