@@ -32,15 +32,12 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static unsafe bool AreTreeIteratorsDifferent(std.TreeContainerBase.TreeIterator* self, std.TreeContainerBase.TreeIterator* _Right)
 	{
-		unsafe
+		uint container = (uint)(*(int*)self);
+		if (container == 0U || (int)container != *(int*)_Right)
 		{
-			uint container = (uint)(*(int*)self);
-			if (container == 0U || (int)container != *(int*)_Right)
-			{
-				_invalid_parameter_noinfo();
-			}
-			return ((*(int*)((int)self + 4) == *(int*)((int)_Right + 4)) ? 1 : 0) == 0;
+			_invalid_parameter_noinfo();
 		}
+		return ((*(int*)((int)self + 4) == *(int*)((int)_Right + 4)) ? 1 : 0) == 0;
 	}
 
 	internal static unsafe void FreeListNode(std.ListAllocator* self, std.ListNodeAllocator._Node* _Ptr, uint count)
@@ -155,34 +152,31 @@ internal partial class Module1
 	[SpecialName]
 	internal static unsafe CryptoPP.BufferHolder* AssignBuffer(CryptoPP.BufferHolder* self, CryptoPP.BufferHolder* source)
 	{
-		unsafe
+		byte* ptr;
+		uint size = ((uint)(*(int*)((int)source + 4)));
+		*(int*)((int)self + 4) = ((int)size);
+		ValidateAllocationSize(size);
+		// A zero size leaves the data pointer null. memcpy_s is then called with zero counts
+		// and copies nothing.
+		if (size == 0U)
 		{
-			byte* ptr;
-			uint size = ((uint)(*(int*)((int)source + 4)));
-			*(int*)((int)self + 4) = ((int)size);
-			ValidateAllocationSize(size);
-			// A zero size leaves the data pointer null. memcpy_s is then called with zero counts
-			// and copies nothing.
-			if (size == 0U)
-			{
-				ptr = null;
-			}
-			else
-			{
-				ptr = ((byte*)malloc(size));
-				// Retries until malloc succeeds, so the new handler must either free memory or
-				// throw, or this loop never ends.
-				while (ptr == null)
-				{
-					CallNewHandler();
-					ptr = ((byte*)malloc(size));
-				}
-			}
-			*(int*)((int)self + 8) = ((int)ptr);
-			uint count = ((uint)(*(int*)((int)self + 4)));
-			memcpy_s((void*)ptr, count, (void*)(*(int*)((int)source + 8)), count);
-			return self;
+			ptr = null;
 		}
+		else
+		{
+			ptr = ((byte*)malloc(size));
+			// Retries until malloc succeeds, so the new handler must either free memory or
+			// throw, or this loop never ends.
+			while (ptr == null)
+			{
+				CallNewHandler();
+				ptr = ((byte*)malloc(size));
+			}
+		}
+		*(int*)((int)self + 8) = ((int)ptr);
+		uint count = ((uint)(*(int*)((int)self + 4)));
+		memcpy_s((void*)ptr, count, (void*)(*(int*)((int)source + 8)), count);
+		return self;
 	}
 
 	/// <summary>
@@ -498,15 +492,12 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static unsafe bool AreListIteratorsDifferent(std.ListContainerBase.ListIterator* self, std.ListContainerBase.ListIterator* _Right)
 	{
-		unsafe
+		uint container = ((uint)(*(int*)self));
+		if (container == 0U || (int)container != *(int*)_Right)
 		{
-			uint container = ((uint)(*(int*)self));
-			if (container == 0U || (int)container != *(int*)_Right)
-			{
-				_invalid_parameter_noinfo();
-			}
-			return ((*(int*)((int)self + 4) == *(int*)((int)_Right + 4)) ? 1 : 0) == 0;
+			_invalid_parameter_noinfo();
 		}
+		return ((*(int*)((int)self + 4) == *(int*)((int)_Right + 4)) ? 1 : 0) == 0;
 	}
 
 	internal static unsafe void FreeTreeMapNode(std.TreeMapStorage* self, std.TreeMapContainer._Node* _Ptr, uint count)
@@ -549,13 +540,8 @@ internal partial class Module1
 	[SpecialName]
 	internal static unsafe RequestException* AssignRequestException(RequestException* self, RequestException* other)
 	{
-		unsafe
-		{
-			{
-				CopyString((std.StdString*)self, (std.StdString*)other);
-				return self;
-			}
-		}
+		CopyString((std.StdString*)self, (std.StdString*)other);
+		return self;
 	}
 
 	/// <summary>
@@ -681,12 +667,9 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe std.VectorBuffer* InitVectorStorage(std.VectorBuffer* self)
 	{
-		unsafe
-		{
-			*(int*)((int)self + 4) = (int)AllocateVectorHead(self);
-			*(int*)((int)self + 8) = 0;
-			return self;
-		}
+		*(int*)((int)self + 4) = (int)AllocateVectorHead(self);
+		*(int*)((int)self + 8) = 0;
+		return self;
 	}
 
 	/// <summary>
