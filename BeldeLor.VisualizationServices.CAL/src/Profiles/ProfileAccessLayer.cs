@@ -36,14 +36,14 @@ namespace BeldeLor.VisualizationServices.CAL.Profiles
 
 			try 
 			{
-			    UserProfile obj = new UserProfile();		    
-			    // Guid.Empty together with the Fresh state tells the BLL that this object carries
+			    UserProfile userProfile = new UserProfile();		    
+			    // Guid.Empty together with the Added state tells the BLL that this object carries
 			    // no existing record ID. Only the user ID and the profile text come from the
 			    // caller.
-			    obj.Initialize(Guid.Empty, userID, profile);
-                obj.ObjectState = BusinessObjectStateEnum.Added;
+			    userProfile.Initialize(Guid.Empty, userID, profile);
+                userProfile.ObjectState = BusinessObjectStateEnum.Added;
 
-				ProfilesBLL.UpdateUserProfile(obj);
+				ProfilesBLL.UpdateUserProfile(userProfile);
 			}
 			catch 
 			{
