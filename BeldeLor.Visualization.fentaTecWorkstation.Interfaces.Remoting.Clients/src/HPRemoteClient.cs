@@ -326,7 +326,7 @@ namespace BeldeLor.Visualization.fentaTecWorkstation.Interfaces.Remoting.Clients
             strEx = String.Empty;
             try
             {
-                // The out parameters are passed on as ref parameters to the remote call, which
+                // The out parameters are passed on as out parameters to the remote call, which
                 // overwrites the zero values on success.
                 this.mRemoteObject.GetHPVisualizationServiceVersion(out Major, out Minor, out Build, out Revision);
                 return true;

@@ -130,7 +130,7 @@ namespace BeldeLor.Visualization.fentaTecWorkstation.Interfaces.Remoting.Clients
             bProfileExists = true;
             try
             {
-                // The profile and the existence flag are both passed as ref, so the server fills
+                // The profile and the existence flag are both passed as out, so the server fills
                 // both in a single round trip.
                 this.mRemoteObject.GetUserProfile(strUsername, out strProfile, out bProfileExists);
                 return true;
