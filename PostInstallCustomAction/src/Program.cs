@@ -15,14 +15,14 @@ namespace PostInstallCustomAction
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
             String ConnectionString = "DSN=DICOMServer;Trusted_Connection=Yes";
-            String sql = "CREATE TABLE XMPPRoster ([UserGUID] Text, [Nick] Text)";
+            String sqlRoster = "CREATE TABLE XMPPRoster ([UserGUID] Text, [Nick] Text)";
             String sqlUserPatientAccess = "CREATE TABLE XMPPPatientAccess ([UserGUID] Text, [PatientID] Text)";
             
             String sqlUserAccess = "CREATE TABLE XMPPAccess ([UserGUID] Text, [AccessType] Text)";
 
             // Each table is created on its own; one that already exists fails its CREATE, and the
             // others are still made, so a rerun completes what an earlier run left undone.
-            ExecuteNonQuery(sql, ConnectionString);
+            ExecuteNonQuery(sqlRoster, ConnectionString);
             ExecuteNonQuery(sqlUserPatientAccess, ConnectionString);
             ExecuteNonQuery(sqlUserAccess, ConnectionString);
 
