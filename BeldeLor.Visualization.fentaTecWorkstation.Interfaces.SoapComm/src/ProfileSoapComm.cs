@@ -48,7 +48,7 @@ namespace BeldeLor.Visualization.fentaTecWorkstation.Interfaces.SoapComm
 			strProfile = null;
 			strEx = null;
 			strExNum = null;
-			System.Xml.XmlNode node, node2;
+			System.Xml.XmlNode errorDetailNode, errorNumberNode;
 			try
 			{				
 				strProfile = profiles.GetUserProfile(strUsername);
@@ -58,15 +58,15 @@ namespace BeldeLor.Visualization.fentaTecWorkstation.Interfaces.SoapComm
 			{
 				// The service's own errorDetail text is used when present, and the generic fault
 				// message when it is not or the fault carries no detail.
-				node = ex.Detail == null ? null : ex.Detail.SelectSingleNode("./errorDetail");
-				if(node != null)
-					strEx = "ProfileSoapComm.GetUserProfile --> " + node.InnerText;
+				errorDetailNode = ex.Detail == null ? null : ex.Detail.SelectSingleNode("./errorDetail");
+				if(errorDetailNode != null)
+					strEx = "ProfileSoapComm.GetUserProfile --> " + errorDetailNode.InnerText;
 				else
 					strEx = "ProfileSoapComm.GetUserProfile --> " + ex.Message;
 
-				node2 = ex.Detail == null ? null : ex.Detail.SelectSingleNode("./errorNumber");
-				if(node2 != null)
-					strExNum = node2.InnerText;
+				errorNumberNode = ex.Detail == null ? null : ex.Detail.SelectSingleNode("./errorNumber");
+				if(errorNumberNode != null)
+					strExNum = errorNumberNode.InnerText;
 				return false;
 			}	
 			catch(Exception ex)
@@ -121,7 +121,7 @@ namespace BeldeLor.Visualization.fentaTecWorkstation.Interfaces.SoapComm
 			strLastUpdatedDate = null;
 			strEx = null;
 			strExNum = null;
-			System.Xml.XmlNode node, node2;
+			System.Xml.XmlNode errorDetailNode, errorNumberNode;
 			try
 			{				
 				strLastUpdatedDate = profiles.GetLastUpdatedDate(strUsername);
@@ -129,15 +129,15 @@ namespace BeldeLor.Visualization.fentaTecWorkstation.Interfaces.SoapComm
 			}
 			catch(System.Web.Services.Protocols.SoapException ex)
 			{
-				node = ex.Detail == null ? null : ex.Detail.SelectSingleNode("./errorDetail");
-				if(node != null)
-					strEx = "ProfileSoapComm.GetLastUpdatedDate --> " + node.InnerText;
+				errorDetailNode = ex.Detail == null ? null : ex.Detail.SelectSingleNode("./errorDetail");
+				if(errorDetailNode != null)
+					strEx = "ProfileSoapComm.GetLastUpdatedDate --> " + errorDetailNode.InnerText;
 				else
 					strEx = "ProfileSoapComm.GetLastUpdatedDate --> " + ex.Message;
 
-				node2 = ex.Detail == null ? null : ex.Detail.SelectSingleNode("./errorNumber");
-				if(node2 != null)
-					strExNum = node2.InnerText;
+				errorNumberNode = ex.Detail == null ? null : ex.Detail.SelectSingleNode("./errorNumber");
+				if(errorNumberNode != null)
+					strExNum = errorNumberNode.InnerText;
 				return false;
 			}	
 			catch(Exception ex)
