@@ -484,9 +484,8 @@ namespace BeldeLor.VisualizationServices.DAL.HangingProtocols.SqlServer
 			SqlParameter sopInstanceUIDParm = new SqlParameter("@ProtocolSOPInstanceUID", SqlDbType.NVarChar, 64);
 			sopInstanceUIDParm.Value = protocol.SOPInstanceUID;
 
-			// Despite the variable name, this parameter carries the protocol's Name.
-			SqlParameter mUIDParm = new SqlParameter("@ProtocolName", SqlDbType.NVarChar, 100);
-			mUIDParm.Value = protocol.Name;
+			SqlParameter protocolNameParm = new SqlParameter("@ProtocolName", SqlDbType.NVarChar, 100);
+			protocolNameParm.Value = protocol.Name;
 
 			SqlParameter descParm = new SqlParameter("@ProtocolDescription", SqlDbType.NVarChar, 500);
 			descParm.Value = protocol.Description;
@@ -515,7 +514,7 @@ namespace BeldeLor.VisualizationServices.DAL.HangingProtocols.SqlServer
 			{
 				SqlTransaction tran = (SqlTransaction)tranContext.GetTransaction();
 				SqlHelper.ExecuteNonQuery(tran, CommandType.StoredProcedure, "HP_InsertProtocol", 
-					new SqlParameter[] {protocolIDParm, sopInstanceUIDParm, mUIDParm, descParm, levelParm, 
+					new SqlParameter[] {protocolIDParm, sopInstanceUIDParm, protocolNameParm, descParm, levelParm, 
 						criteriaParm, createdByParm, xmlDataParm, insertedOnParm, lastUpdatedOnParm});
 
 				if (_log.IsInfoEnabled)
