@@ -26,17 +26,17 @@ namespace belriNix
                 WHERE   UserGUID = ?";
 		
 			OdbcConnection conn = new OdbcConnection(FentaTec.GetConnectionString());
-			OdbcCommand selectCommand = new OdbcCommand(queryText, conn);
+			OdbcCommand updateCommand = new OdbcCommand(queryText, conn);
 			// ODBC parameters bind by position, not by name, so they must be added in the order of
 			// the '?' marks: AccessType, then UserGUID.
-			selectCommand.Parameters.AddWithValue("@AccessType", accessLevel ?? String.Empty);
-			selectCommand.Parameters.AddWithValue("@UserGUID", userGuid ?? String.Empty);
+			updateCommand.Parameters.AddWithValue("@AccessType", accessLevel ?? String.Empty);
+			updateCommand.Parameters.AddWithValue("@UserGUID", userGuid ?? String.Empty);
 			conn.Open();
 			
 			int result = 0;
 			try
 			{
-				result = selectCommand.ExecuteNonQuery();
+				result = updateCommand.ExecuteNonQuery();
 			}
 			finally
 			{

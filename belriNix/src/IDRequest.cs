@@ -14,7 +14,7 @@ namespace belriNix
 
         public static void AddIdRequest(string id, string nick, string accessLevel)
         {
-            Log.Debug("IdRequestCollection.AddIdRequest(" + id + "," + nick + "," + accessLevel + ")", new object[0]);
+            Log.Debug("IdRequestCollection.AddIdRequest(" + id + "," + nick + "," + accessLevel + ")");
             try
             {
                 IdRequestData data = new IdRequestData();
@@ -46,7 +46,7 @@ namespace belriNix
         /// </summary>
         public static IdRequestData GetIdRequest(string id)
         {
-            Log.Debug("IdRequestCollection.GetIdRequest(" + id + ")", new object[0]);
+            Log.Debug("IdRequestCollection.GetIdRequest(" + id + ")");
             IdRequestData data = null;
             try
             {

@@ -15,7 +15,7 @@ namespace belriNix
         {
             // registerResponse is dereferenced outside the try, so a null node throws to the
             // caller.
-            Log.Debug("IDResponse.HandleRegisterResponse(" + registerResponse.OuterXml + ")", new object[0]);
+            Log.Debug("IDResponse.HandleRegisterResponse(" + registerResponse.OuterXml + ")");
             try
             {
                 XmlNode idNode = registerResponse.SelectSingleNode("id");
@@ -39,14 +39,14 @@ namespace belriNix
             }
         }
 
-        public static void Init(belriNix.fentaTec_XMPP_GUI form)
+        public static void Init(fentaTec_XMPP_GUI form)
         {
             Form = form;
         }
 
         public static void UserAcceptedID(string userJID, string id)
         {
-            Log.Debug("IDResponse.UserAcceptedID(" + userJID + "," + id + ")", new object[0]);
+            Log.Debug("IDResponse.UserAcceptedID(" + userJID + "," + id + ")");
             try
             {
                 IdRequestData data = IdRequestCollection.GetIdRequest(id);
@@ -70,7 +70,7 @@ namespace belriNix
         /// </summary>
         public static string GetUsernameFromJID(string jid)
         {
-            Log.Debug("IDResponse.GetUsernameFromJID(" + jid + ")", new object[0]);
+            Log.Debug("IDResponse.GetUsernameFromJID(" + jid + ")");
             string username = string.Empty;
             try
             {

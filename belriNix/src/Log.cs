@@ -45,7 +45,7 @@ namespace belriNix
 
         public static void Exception(Exception ex)
         {
-            Error("Ex: " + ex.Message + "\n  Stack Trace:\n" + ex.StackTrace, new object[0]);
+            Error("Ex: " + ex.Message + "\n  Stack Trace:\n" + ex.StackTrace);
         }
 
         /// <summary>

@@ -386,19 +386,19 @@ namespace belriNix
                     SetAccessType();
 
                 List<string> similarIDs = new List<string>();
-                foreach (string str1 in InitialPatientIDList)
+                foreach (string initialID in InitialPatientIDList)
                 {
-                    foreach (string str2 in PatientIDList)
+                    foreach (string patientID in PatientIDList)
                     {
-                        if (str2 == str1)
-                            similarIDs.Add(str2);
+                        if (patientID == initialID)
+                            similarIDs.Add(patientID);
                     }
                 }
 
-                foreach (string str1 in similarIDs)
+                foreach (string similarID in similarIDs)
                 {
-                    InitialPatientIDList.Remove(str1);
-                    PatientIDList.Remove(str1);
+                    InitialPatientIDList.Remove(similarID);
+                    PatientIDList.Remove(similarID);
                 }
 
                 // RemovePatients needs a non-empty list; an empty one would leave its OR group as
@@ -452,8 +452,8 @@ namespace belriNix
                 // Each ID uses its own connection and INSERT, with no shared transaction.
                 // ActualAddPatient logs its own failures, so a failed insert does not stop the
                 // remaining ones.
-                foreach (string str in patientIDs)
-                    ActualAddPatient(str);
+                foreach (string patientID in patientIDs)
+                    ActualAddPatient(patientID);
             }
             catch (Exception ex)
             {

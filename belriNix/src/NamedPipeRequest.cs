@@ -28,10 +28,10 @@ namespace belriNix
 				// Registered before sending, so a fast reply always finds its request.
 				NamedPipeMessageCollection.AddMessage(messageId, this);
 				
-				XmlDocument tryMessage = new XmlDocument();
-				XmlElement topNode = tryMessage.CreateElement("message");
+				XmlDocument messageDoc = new XmlDocument();
+				XmlElement topNode = messageDoc.CreateElement("message");
 				
-				XmlAttribute messageIdAttribute = tryMessage.CreateAttribute("id");
+				XmlAttribute messageIdAttribute = messageDoc.CreateAttribute("id");
 				messageIdAttribute.Value = messageId;
 				topNode.Attributes.Append(messageIdAttribute);
 				// Copied as markup text, so the node from CreateMessage may belong to any
@@ -39,8 +39,7 @@ namespace belriNix
 				// registered.
 				topNode.InnerXml = message.OuterXml;
 				
-				string sendMessage = topNode.OuterXml;
-				NamedPipeManager.Send(sendMessage);
+				NamedPipeManager.Send(topNode.OuterXml);
 			}
 			catch(Exception e)
 			{

@@ -106,11 +106,11 @@ namespace belriNix
                 conn.Open();
                 try
                 {
-                    OdbcDataReader t = cmd.ExecuteReader();
-                    while (t.Read())
+                    OdbcDataReader reader = cmd.ExecuteReader();
+                    while (reader.Read())
                     {
                         // Status starts empty. Presence is filled in by later messages.
-                        RosterRow row = new RosterRow(t["Nick"] as string, "", t["AccessType"] as string, t["UserGUID"] as string, false);
+                        RosterRow row = new RosterRow(reader["Nick"] as string, "", reader["AccessType"] as string, reader["UserGUID"] as string, false);
                         list.Add(row);
                     }
                 }

@@ -9,26 +9,23 @@ namespace belriNix
     /// </summary>
     internal static class fentaTecXMPPServiceConfig
     {
-        public static void Load(belriNix.fentaTec_XMPP_GUI form)
+        public static void Load(fentaTec_XMPP_GUI form)
         {
-            Log.Debug("Loading service configuration.", new object[0]);
+            Log.Debug("Loading service configuration.");
             try
             {
                 // Missing values default to enabled (1); any nonzero stored value counts as
                 // checked.
-                int useLocalValue = Settings.GetDWORD("UseLocalStreamhost", 1);
-                bool useLocal = useLocalValue != 0;
+                bool useLocal = Settings.GetDWORD("UseLocalStreamhost", 1) != 0;
                 form.UseLocalStreamhostCheckbox.Checked = useLocal;
                 form.LocalStreamhostPortTextbox.Enabled = useLocal;
-                int autodetectValue = Settings.GetDWORD("AutodetectLocalStreamhostAddress", 1);
-                bool autodetect = autodetectValue != 0;
+                bool autodetect = Settings.GetDWORD("AutodetectLocalStreamhostAddress", 1) != 0;
                 form.AutodetectIPCheckbox.Checked = autodetect;
                 // The address box is editable only when the local streamhost is used and
                 // autodetection is off, so both flags must be read before this line.
                 form.LocalStreamhostAddressTextbox.Enabled = useLocal && !autodetect;
                 form.AutodetectIPCheckbox.Enabled = useLocal;
-                int useRemoteValue = Settings.GetDWORD("UseRemoteStreamhost", 1);
-                bool useRemote = useRemoteValue != 0;
+                bool useRemote = Settings.GetDWORD("UseRemoteStreamhost", 1) != 0;
                 form.UseRemoteStreamhostCheckbox.Checked = useRemote;
                 form.RemoteStreamhostAddressTextbox.Enabled = useRemote;
                 form.RemoteStreamhostPortTextbox.Enabled = useRemote;
@@ -68,9 +65,9 @@ namespace belriNix
         /// Returns false when a port fails to parse, and then nothing is written because both ports
         /// are parsed before any setting is saved; or when a setting cannot be written.
         /// </summary>
-        public static bool Save(belriNix.fentaTec_XMPP_GUI form)
+        public static bool Save(fentaTec_XMPP_GUI form)
         {
-            Log.Debug("Saving service configuration.", new object[0]);
+            Log.Debug("Saving service configuration.");
             try
             {
                 int localPort = -1;
